@@ -181,5 +181,11 @@ public partial class Api
     string sessionToken,
     string userId,
     string formValues
-  ) : BaseExternalRequest(companyId, sessionToken);
+  ) : BaseExternalRequest(companyId, sessionToken)
+  {
+    private readonly string yb = userId;
+    private readonly string yc = formValues;
+    public string userId { get => yb; init => yb = value; }
+    public string formValues { get => yc; init => yc = value; }
+  }
 }

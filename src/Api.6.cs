@@ -4,12 +4,10 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using static ObsaLia.Api.GetProfileImageResponse;
-using static ObsaLia.Util;
 
 namespace ObsaLia;
 public partial class Api
 {
-	public partial record SubmitOneTimeCodeRequest(long companyId, string userId, string loginToken, string deviceInfo, string osType, string appVersion, string fcmToken);
 	/// <summary>
 	/// Sign-in response whose fields all come from AuthenticationEndpointResponse; this type only
 	/// gives the endpoint its own name.
@@ -144,5 +142,4 @@ public partial class Api
 		public string message { get; init; }
 	}
 
-	public partial record GetBalancesRequest(long companyId, string sessionToken, long employeeOid) : BaseExternalRequest(companyId, sessionToken);
 }

@@ -24,7 +24,7 @@ public partial class Api
         string taskIds,
         long[] costAllocations
     )
-        : BaseExternalRequest;
+        : BaseExternalRequest(companyId, sessionToken);
 
     public class PunchByDateWithTasksAndCostAllocationResponse : BaseExternalResponse
     {
@@ -70,8 +70,7 @@ public partial class Api
                 {
                     // A shallow copy made through the base record's with, then cast back, so the
                     // original request is left untouched when the token is replaced.
-                    var newResult = (Req)((BaseExternalRequest)request with { });
-                    newResult.sessionToken = authenticationService.sessionToken ?? "";
+                    var newResult = (Req)((BaseExternalRequest)request with { sessionToken = authenticationService.sessionToken ?? "" });
                     // Passes null for the authentication service so a second unauthenticated reply
                     // throws instead of signing in again; at most one retry.
                     Res newResponse =  await GetFromEndpoint<Req, Res>(httpClient, endpointUrl, newResult, null);

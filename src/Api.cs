@@ -15,8 +15,8 @@ public partial class Api
         /// field that reads Url; moved below, the endpoints would be built from a null host and
         /// port 0.
         /// </summary>
-        private static readonly string host = "https://mobileapi.example";
-        private static readonly int port = 50000;
+        private static readonly string host = Environment.GetEnvironmentVariable("MOBILE_API_HOST") ?? "https://mobileapi.example";
+        private static readonly int port = int.TryParse(Environment.GetEnvironmentVariable("MOBILE_API_PORT"), out var p) ? p : 50000;
 
         /// <summary>
         /// Url is rebuilt on every read, but each endpoint field below captures it only once, when
@@ -78,7 +78,7 @@ public partial class Api
     /// Posts the request as JSON and deserializes the body whatever the HTTP status, so an error
     /// reply only surfaces through the checks below or as a JsonException.
     /// </summary>
-    public static async Task<Res> GetFromEndpoint<Req, Res>(HttpClient httpClient, string endpointUrl, Req request, Services.AuthenticationService authenticationService)
+    public static async Task<Res> GetFromEndpointWithoutRetry<Req, Res>(HttpClient httpClient, string endpointUrl, Req request, Services.AuthenticationService authenticationService)
         where Req : BaseExternalRequest
         where Res : BaseExternalResponse
     {
@@ -105,7 +105,7 @@ public partial class Api
 
         // The session check applies only once a token is held, so a sign-in reply with
         // authenticated false goes back to the caller instead of throwing.
-        if (authenticationService.SessionToken != null && !response.meta.authenticated)
+        if (authenticationService.sessionToken != null && !response.meta.authenticated)
         {
             throw new Exception("Your session has expired");
         }

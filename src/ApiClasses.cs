@@ -134,9 +134,5 @@ namespace ObsaLia
             }
         }
 
-        public partial record PunchByDateWithTasksAndCostAllocationRequest(long companyId, string sessionToken, string punchType,
-                string punchTypeInOut, DateTime punchDateTimeUtc, long eventId, string presenceCode, string origin,
-                double lat, double lon, double accuracy, string taskIds, long[] costAllocations)
-            : BaseExternalRequest(companyId, sessionToken);
     }
 }

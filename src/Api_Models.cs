@@ -1,4 +1,3 @@
-#if __ANDROID__ || __GTK__
 #pragma warning disable CS9107 // We explicitly do want to pass the record params to the ctor as we don't have get-accessible auto properties
 using System;
 using System.Collections.Generic;
@@ -448,4 +447,3 @@ public partial class Api
 
 	public partial record GetPunchPairsRequest(long companyId, string? sessionToken, DateTime startDate, int numDays, string? callback) : BaseExternalRequest(companyId, sessionToken);
 }
-#endif

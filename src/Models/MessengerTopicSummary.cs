@@ -1,5 +1,5 @@
 using System;
-using ObsaLia.Api.Data;
+using static ObsaLia.Api;
 using Maui.BindableProperty.Generator.Core;
 using Microsoft.Maui.Controls;
 

@@ -1,4 +1,4 @@
-using Api;
+using static ObsaLia.Api;
 using Maui.BindableProperty.Generator.Core;
 
 namespace ObsaLia.Models;

@@ -1,4 +1,4 @@
-using ObsaLia.Api;
+using static ObsaLia.Api;
 using Maui.BindableProperty.Generator.Core;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using ObsaLia.Api;
+using static ObsaLia.Api;
 
 namespace ObsaLia.Models
 {

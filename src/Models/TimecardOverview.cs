@@ -1,9 +1,8 @@
 using CommunityToolkit.Maui.Core.Extensions;
-using ObsaLia.Payloads;
+using static ObsaLia.Api;
 using ObsaLia.Views.Drawables;
 using Maui.BindableProperty.Generator.Core;
 using Microsoft.Maui.Graphics;
-using Device = Microsoft.Maui.Controls.PlatformConfiguration.WindowsSpecific.Device;
 
 namespace ObsaLia.Models
 {

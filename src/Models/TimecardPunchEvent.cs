@@ -1,7 +1,7 @@
 using CommunityToolkit.Maui;
 using Maui.BindableProperty.Generator.Core;
 using Microsoft.Maui.Controls;
-using Api = ObsaLia.Services.Api;
+using Api = ObsaLia.Api;
 
 namespace ObsaLia.Models;
 

@@ -1,4 +1,6 @@
+#if ANDROID
 using Android.OS;
+#endif
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.ApplicationModel;
@@ -7,6 +9,7 @@ namespace ObsaLia.Permissions
 {
     public class NotificationPermission : Microsoft.Maui.ApplicationModel.Permissions.BasePlatformPermission
     {
+#if ANDROID
         /// <summary>
         /// POST_NOTIFICATIONS is a runtime permission from Android 13 (API 33).
         /// </summary>
@@ -24,5 +27,6 @@ namespace ObsaLia.Permissions
             var statusResult = results.GrantResults.Any(gr => gr == global::Android.Content.PM.Permission.Denied) ? PermissionStatus.Denied : PermissionStatus.Granted;
             return statusResult;
         }
+#endif
     }
 }

@@ -1,4 +1,4 @@
-using ObsaLia.Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 using System.Text.Json;
 
@@ -29,7 +29,7 @@ namespace ObsaLia.Services
 
             try
             {
-                GetMobileAppAlertsResponse response = await Api.Api.GetFromEndpoint<GetMobileAppAlertsRequest, GetMobileAppAlertsResponse>(httpClient, Api.Api.Endpoint.getMobileAppAlerts, request, authenticationService);
+                GetMobileAppAlertsResponse response = await GetFromEndpoint<GetMobileAppAlertsRequest, GetMobileAppAlertsResponse>(httpClient, Endpoint.getMobileAppAlerts, request, authenticationService);
 
                 // The cache is replaced only on success. A failed fetch leaves the previous list.
                 alerts = response.alerts.Select(item => new Alert(item)).ToList();

@@ -2,7 +2,7 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 
 namespace ObsaLia.Services;
@@ -154,7 +154,7 @@ public class AuthenticationService
         var (deviceInfo, appVersion) = GetDeviceInfoSummaries();
         var appVersionAndBuild = GetAppVersionAndBuild();
 
-        var requestEndpoint = new AuthenticationEndpointRequest(companyName, username, password, "MOBILEAPP", "MOBILEAPP", fcmToken: firebaseToken, deviceInfo: deviceInfo, deviceVersion: appVersion, appVersion: appVersionAndBuild);
+        var requestEndpoint = new AuthenticationEndpointRequest(companyName, username, password, "MOBILEAPP", "MOBILEAPP", fcmToken: firebaseToken, callback: null, deviceInfo: deviceInfo, osType: appVersion, appVersion: appVersionAndBuild, notificationIds: null);
 
         string content;
         try {
@@ -200,7 +200,7 @@ public class AuthenticationService
 
         try
         {
-            await httpClient.GetFromEndpoint<SetNotificationPreferenceRequest, SetNotificationPreferenceResponse>(Endpoint.setNotificationPreference, requestEndpoint, this);
+            await GetFromEndpoint<SetNotificationPreferenceRequest, SetNotificationPreferenceResponse>(httpClient, Endpoint.setNotificationPreference, requestEndpoint, this);
             // The flag is set only after the request succeeds, then persisted, so the stored
             // session reflects the server state after a restart.
             authenticationResponse.hasNotificationPreferenceSetToMobile = true;
@@ -224,14 +224,14 @@ public class AuthenticationService
 
         var badgeOrAlt = authData.useBadgeNumber ? authData.badgeNumber : authData.alternateCredential;
 
+        var firebaseToken = await firebaseTokenService.GetToken();
         var request = new LogoutEndpointRequest()
         {
             username = badgeOrAlt,
             sessionToken = authData.sessionToken,
             companyId = authData.companyId,
+            fcmToken = firebaseToken,
         };
-        var firebaseToken = await firebaseTokenService.GetToken();
-        request.fcmToken = firebaseToken;
 
         var response = await httpClient.PostAsJsonAsync(Endpoint.logOut, request);
         var content = await response.Content.ReadAsStringAsync();
@@ -409,7 +409,7 @@ public class AuthenticationService
         var (deviceInfo, appVersion) = GetDeviceInfoSummaries();
         var appVersionAndBuild = GetAppVersionAndBuild();
 
-        var request = new SubmitOneTimeCodeRequest(companyId, userId, oneTimeCode, deviceInfo: deviceInfo, deviceVersion: appVersion, appVersion: appVersionAndBuild, fcmToken: firebaseToken);
+        var request = new SubmitOneTimeCodeRequest(companyId, userId, oneTimeCode, deviceInfo: deviceInfo, osType: appVersion, appVersion: appVersionAndBuild, fcmToken: firebaseToken);
         try
         {
             var response = await httpClient.PostAsJsonAsync(Endpoint.submitOneTimeCodeLogin, request);

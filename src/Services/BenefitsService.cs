@@ -1,4 +1,4 @@
-using Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 using System.Text.Json;
 
@@ -27,7 +27,7 @@ public class BenefitsService
 
         try
         {
-            var response = await httpClient.GetFromEndpoint<GetBalancesRequest, GetBalancesResponse>(Endpoint.getBalances, request, authenticationService);
+            var response = await GetFromEndpoint<GetBalancesRequest, GetBalancesResponse>(httpClient, Endpoint.getBalances, request, authenticationService);
             // A null response would throw here; the result is never null despite the nullable
             // return type.
             return response!.items.Select(item => BalanceSummary.FromExternal(item)).ToList();
@@ -47,7 +47,7 @@ public class BenefitsService
 
         try
         {
-            var response = await httpClient.GetFromEndpoint<GetLeaveHistoryRequest, GetLeaveHistoryResponse>(Endpoint.getLeaveHistory, request, authenticationService);
+            var response = await GetFromEndpoint<GetLeaveHistoryRequest, GetLeaveHistoryResponse>(httpClient, Endpoint.getLeaveHistory, request, authenticationService);
             return response!.items.Select(i => new BenefitHistorySummary(i)).ToList();
         } catch
         {
@@ -87,14 +87,14 @@ public class BenefitsService
             sessionToken: authenticationResponse.sessionToken,
             employeeOid: authenticationResponse.employeeOid,
             leaveId: _leaveId,
-            header: JsonSerializer.Serialize(header),
-            details: JsonSerializer.Serialize(details),
+            leaveConfig: JsonSerializer.Serialize(header),
+            selectedLeaveList: JsonSerializer.Serialize(details),
             false
         );
 
         try
         {
-            var response = await httpClient.GetFromEndpoint<SubmitLeaveRequest, SubmitLeaveResponse>(Endpoint.submitLeave, request, authenticationService);
+            var response = await GetFromEndpoint<SubmitLeaveRequest, SubmitLeaveResponse>(httpClient, Endpoint.submitLeave, request, authenticationService);
             // When the server sends no message, a fixed confirmation text is returned instead of
             // null.
             return response.meta?.message ?? "Submitted leave request";
@@ -119,7 +119,7 @@ public class BenefitsService
 
         try
         {
-            var response = await httpClient.GetFromEndpoint<CancelLeaveRequest, CancelLeaveResponse>(Endpoint.cancelLeaveHistory, request, authenticationService);
+            var response = await GetFromEndpoint<CancelLeaveRequest, CancelLeaveResponse>(httpClient, Endpoint.cancelLeaveHistory, request, authenticationService);
             return response.meta?.message ?? "Cancelled leave request";
         }
         catch

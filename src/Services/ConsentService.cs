@@ -1,4 +1,4 @@
-using Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 
 namespace ObsaLia.Services;
@@ -25,7 +25,7 @@ public class ConsentService
 
         try
         {
-            var response = await httpClient.GetFromEndpoint<GetConsentMessagesRequest, GetConsentMessagesResponse>(Endpoint.getConsentMessages, request, authenticationService);
+            var response = await GetFromEndpoint<GetConsentMessagesRequest, GetConsentMessagesResponse>(httpClient, Endpoint.getConsentMessages, request, authenticationService);
             return response!.messages.Select(m => new ConsentMessage(m)).ToList();
         }
         catch
@@ -43,7 +43,7 @@ public class ConsentService
 
         try
         {
-            var response = await httpClient.GetFromEndpoint<ConsentToMessageRequest, ConsentToMessageResponse>(Endpoint.consentToMessage, request, authenticationService);
+            var response = await GetFromEndpoint<ConsentToMessageRequest, ConsentToMessageResponse>(httpClient, Endpoint.consentToMessage, request, authenticationService);
             // The result is null when the server's reply has no meta, so callers must handle a
             // null message after a successful call.
             return response!.meta?.message;

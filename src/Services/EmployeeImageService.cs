@@ -1,6 +1,6 @@
 using System.Net.Http.Headers;
 using Microsoft.Maui.Storage;
-using ObsaLia.Api;
+using static ObsaLia.Api;
 
 namespace ObsaLia.Services
 {
@@ -57,7 +57,7 @@ namespace ObsaLia.Services
 
             try 
             {
-                GetProfileImageResponse response = await Endpoint.GetFromEndpoint<GetProfileImageRequest, GetProfileImageResponse>(httpClient, Endpoint.getProfileImage, request, this.authenticationService);
+                GetProfileImageResponse response = await GetFromEndpoint<GetProfileImageRequest, GetProfileImageResponse>(httpClient, Endpoint.getProfileImage, request, this.authenticationService);
                 // Set before the null check so an employee without a photo is not re-fetched on
                 // every call.
                 this.loaded = true;

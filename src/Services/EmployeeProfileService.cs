@@ -1,6 +1,6 @@
 using System.Net.Http.Json;
 using System.Text.Json;
-using ObsaLia.Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 using ObsaLia.Utility;
 
@@ -86,7 +86,7 @@ namespace ObsaLia.Services
 
             try
             {
-                GetEmployeeProfileResponse response = await Endpoint.GetFromEndpoint<GetEmployeeProfileRequest, GetEmployeeProfileResponse>(httpClient, Endpoint.getEmployeeProfile, request, this.authenticationService);
+                GetEmployeeProfileResponse response = await GetFromEndpoint<GetEmployeeProfileRequest, GetEmployeeProfileResponse>(httpClient, Endpoint.getEmployeeProfile, request, this.authenticationService);
                 if (response.employeeProfiles != null && response.employeeProfiles.Any())
                 {
                     // Single throws if the server returns more than one profile.
@@ -237,7 +237,7 @@ namespace ObsaLia.Services
 
             try
             {
-                UpdateEmployeeWorkflowResponse response = await Endpoint.PostEmployeeWorkflowUpdate<UpdateEmployeeCertificationRequest>(this.httpClient, Endpoint.updatePersonalDetails, request);
+                ExternalWorkflowResponse response = await PostEmployeeWorkflowUpdate<UpdateEmployeeCertificationRequest>(this.httpClient, Endpoint.updatePersonalDetails, request);
                 return response.message;
             }
             catch
@@ -285,7 +285,7 @@ namespace ObsaLia.Services
 
             try
             {
-                UpdateEmployeeWorkflowResponse response = await Endpoint.PostEmployeeWorkflowUpdate<UpdateEmployeeCertificationRequest>(this.httpClient, Endpoint.updateEmployeeBanking, request);
+                ExternalWorkflowResponse response = await PostEmployeeWorkflowUpdate<UpdateEmployeeCertificationRequest>(this.httpClient, Endpoint.updateEmployeeBanking, request);
                 return response.message;
             }
             catch
@@ -326,7 +326,7 @@ namespace ObsaLia.Services
 
             try
             {
-                UpdateEmployeeWorkflowResponse response = await Endpoint.PostEmployeeWorkflowUpdate<UpdateEmployeeCertificationRequest>(this.httpClient, Endpoint.updateEmployeeCertification, request);
+                ExternalWorkflowResponse response = await PostEmployeeWorkflowUpdate<UpdateEmployeeCertificationRequest>(this.httpClient, Endpoint.updateEmployeeCertification, request);
                 return response.message;
             }
             catch
@@ -360,7 +360,7 @@ namespace ObsaLia.Services
 
             try
             {
-                UpdateEmployeeWorkflowResponse response = await Endpoint.PostEmployeeWorkflowUpdate<UpdateEmployeeEmergencyContactRequest>(this.httpClient, Endpoint.updateEmployeeEmergencyContacts, request);
+                ExternalWorkflowResponse response = await PostEmployeeWorkflowUpdate<UpdateEmployeeEmergencyContactRequest>(this.httpClient, Endpoint.updateEmployeeEmergencyContacts, request);
                 return response.message;
             }
             catch

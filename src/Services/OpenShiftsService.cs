@@ -36,12 +36,12 @@ namespace ObsaLia.Services
 
             // build request object
             var request = new GetOpenShiftsRequest(
-                apiKey: authData.companyId,
+                companyId: authData.companyId,
                 sessionToken: authData.sessionToken,
                 employeeOid: authData.employeeOid,
-                scheduler: isScheduler,
-                readyForCopy: false,
-                copySourceDates: null);
+                getShiftsToApprove: isScheduler,
+                getShiftHistory: false,
+                callback: null);
 
             try
             {
@@ -74,9 +74,11 @@ namespace ObsaLia.Services
 
             // build request object
             var request = new GetOpenShiftBiddersRequest(
-                apiKey: authData.companyId,
+                companyId: authData.companyId,
                 sessionToken: authData.sessionToken,
-                shiftSwapId: shiftSwapId);
+                shiftSwapId: shiftSwapId,
+                contractorFlag: null,
+                showAvailableOnly: null);
 
             try
             {

@@ -30,7 +30,7 @@ namespace ObsaLia.Services
             var authData = authenticationService.sessionResponse ?? throw new Exception("Missing session data");
 
             // build request object
-            var request = new PayStubRequest(apiKey: authData.companyId, sessionToken: authData.sessionToken);
+            var request = new PayStubRequest(companyId: authData.companyId, sessionToken: authData.sessionToken);
 
             try
             {
@@ -82,15 +82,15 @@ namespace ObsaLia.Services
             // build request object
             var queryString = GetReportQueryString(
                             reportId: payStub.ReportId.Value,
-                            apiKey: authData.companyId,
+                            companyId: authData.companyId,
                             costCenterId7: payStub.CostCenterId7.Value,
-                            startDate: payStub.StartDateStr,
-                            endDate: payStub.EndDateStr,
-                            sessionCode: authData.userId,
-                            reportParams: additionalParameters);
-			// The query string goes inside the request body. In the query, sessionCode carries the
+                            startDateStr: payStub.StartDateStr,
+                            endDateStr: payStub.EndDateStr,
+                            userId: authData.userId,
+                            reportOptions: additionalParameters);
+			// The query string goes inside the request body. In the query, userId carries the
 			// user id, not the session token.
-			var request = new GetPayStubRequest(apiKey: authData.companyId, sessionToken: authData.sessionToken, queryString: queryString);
+			var request = new GetPayStubRequest(companyId: authData.companyId, sessionToken: authData.sessionToken, reportQueryString: queryString);
 
             try
             {

@@ -1,4 +1,4 @@
-using static Api;
+using static ObsaLia.Api;
 using CommunityToolkit.Maui.Markup;
 using ObsaLia.Models;
 using System.Linq;

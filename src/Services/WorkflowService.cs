@@ -1,4 +1,4 @@
-using static Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 using Microsoft.Extensions.Configuration;
 using System.Linq;

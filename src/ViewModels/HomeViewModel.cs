@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObsaLia.Api;
+using static ObsaLia.Api;
 using ObsaLia.Utility;
 using CommunityToolkit.Maui;
 using System.IO;

@@ -3,7 +3,7 @@ using System.Text.Json;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Markup;
 using CommunityToolkit.Maui.Views;
-using ObsaLia.Api;
+using static ObsaLia.Api;
 using ObsaLia.Models;
 using ObsaLia.Permissions;
 using ObsaLia.Services;

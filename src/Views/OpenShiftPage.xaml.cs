@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using ObsaLia.Models;
 using System.Text.Json;
-using Api;
+using static ObsaLia.Api;
 using System.Net.Http.Json;
 using ObsaLia.Services;
 using CommunityToolkit.Maui.Views;

@@ -1,7 +1,7 @@
 using CommunityToolkit.Maui.Markup;
 using Maui.BindableProperty.Generator.Core;
 using Microsoft.Maui.Controls;
-using ObsaLia.Extensions;
+using ObsaLia.Utility.Extensions;
 using ObsaLia.Models;
 using ObsaLia.Utility;
 using ObsaLia.Views.Drawables;
