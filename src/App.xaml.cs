@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 
 
 namespace ObsaLia {
-    public partial class App : Application {
+    public partial class App : Microsoft.Maui.Controls.Application {
         public App() {
             // Loads merged colour and style resources; must precede shell creation.
             InitializeComponent();

@@ -1,6 +1,8 @@
+#if ANDROID
 using Android.App;
 using Android.Content;
 using Android.OS;
+#endif
 using CommunityToolkit.Maui;
 using ObsaLia.Services;
 using ObsaLia.Services.Partials;
@@ -119,6 +121,7 @@ public static class MauiProgram
 		return builder.Build();
 	}
 
+#if ANDROID
     #pragma warning disable CA1416 // Validate platform compatibility
     internal static Dictionary<string, string>? ExtractIntentData(Intent intent) {
         ICollection<string>? keys = intent?.Extras?.KeySet();
@@ -136,4 +139,5 @@ public static class MauiProgram
 
         return data;
     }
+#endif
 }

@@ -126,6 +126,17 @@ public partial class HomePage
         };
     }
 
+    /// <summary>
+    /// The schedule preview's DataTemplate loader: each load builds a new day cell.
+    /// </summary>
+    private sealed class SchedulePreviewTemplateLoader
+    {
+        public object[] parentValues;
+        public HomePage root;
+
+        public object LoadDataTemplate() => CreateDayTemplate();
+    }
+
     private static Setter ThemeSetter(BindableProperty property, object light, object dark)
     {
         var setter = new Setter { Property = property };

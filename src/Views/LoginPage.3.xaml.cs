@@ -25,7 +25,43 @@ public partial class LoginPage
 	public static readonly BindableProperty AppBuildProperty =
 		BindableProperty.Create(nameof(AppBuild), typeof(string), typeof(LoginPage), "Unknown", BindingMode.TwoWay);
 
-	private record ClockSpec(int XOffset, int YOffset, int Width, string FramePath, string HourPath, string MinutePath, string SecondPath, bool SetTime);
+	private record ClockSpec(int calcOffsetA, int calcOffsetB, int calcDim, string framePath, string hourPath, string minutePath, string secondPath, bool setTime)
+	{
+		public int XOffset => calcOffsetA;
+		public int YOffset => calcOffsetB;
+		public int Width => calcDim;
+		public string FramePath => framePath;
+		public string HourPath => hourPath;
+		public string MinutePath => minutePath;
+		public string SecondPath => secondPath;
+		public bool SetTime => setTime;
+	}
+
+	/// <summary>
+	/// A square image of the clock's width at its offsets, moved right by the group's centring
+	/// offset; each image goes one layer above the previous one.
+	/// </summary>
+	private static Image DrawClockImage(string path, ClockSpec spec, ref int zIndex, ref int centerXOffset)
+	{
+		var image = new Image { Source = path, ZIndex = zIndex++ };
+		AbsoluteLayout.SetLayoutBounds(image, new Rect(centerXOffset + spec.XOffset, spec.YOffset, spec.Width, spec.Width));
+		return image;
+	}
+
+	private static async void AnimateClockHands(VisualElement hand, ClockAnimation animation) => await animation.Animate(hand);
+
+	/// <summary>
+	/// One facility option of the one-time code sign-in: its facility and company.
+	/// </summary>
+	private object LoadDataTemplate()
+	{
+		var style = (Style)Resources["loginLabel"];
+		var facility = new Label { FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Style = style };
+		facility.SetBinding(Label.TextProperty, "FacilityName");
+		var company = new Label { Style = style };
+		company.SetBinding(Label.TextProperty, "CompanyName");
+		return new Border { Padding = 8, BackgroundColor = Colors.Transparent, Content = new VerticalStackLayout { Children = { facility, company } } };
+	}
 
 	private class ClockAnimation : BaseAnimation
 	{

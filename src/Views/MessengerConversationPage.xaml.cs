@@ -93,7 +93,7 @@ public partial class MessengerConversationPage : ContentPage
 
         try
         {
-            var messages = await messageService.GetMessengerMessagesAsync(topicId);
+            var messages = await messageService.GetMessengerMessagesAsync(topicId, ConversationId > 0 ? ConversationId : null);
             if (messages != null)
             {
                 viewModel.LoadMessages(messages.ToList(), viewModel.ConversationId);

@@ -29,7 +29,7 @@ public partial class ProfileDetailsPhotoPage : ContentPage
 
     private async void ProfileDetailsPhotoPage_NavigatedTo(object sender, NavigatedToEventArgs e)
     {
-        UserImagePicker.ImagePath = await employeeImageService.LoadImageToFile();
+        UserImagePicker.ImagePath = await employeeImageService.LoadImageToFile(false);
     }
 
 

@@ -45,12 +45,12 @@ public partial class ImagePicker
 
         // Camera permission is checked first and requested only if not already granted, so the
         // system prompt appears at most once per call.
-        var status = await Permissions.CheckStatusAsync<Permissions.Camera>();
+        var status = await Microsoft.Maui.ApplicationModel.Permissions.CheckStatusAsync<Microsoft.Maui.ApplicationModel.Permissions.Camera>();
         if (status != PermissionStatus.Granted)  // Can we take a photo?
         {
             try
             {
-                status = await Permissions.RequestAsync<Permissions.Camera>();  // No, request
+                status = await Microsoft.Maui.ApplicationModel.Permissions.RequestAsync<Microsoft.Maui.ApplicationModel.Permissions.Camera>();  // No, request
                 if (status != PermissionStatus.Granted)  // Still have no permission
                 {
                     throw new Exception("Failed to request Camera permission. Please enable this permission manually in system settings.");
@@ -63,12 +63,12 @@ public partial class ImagePicker
         }
 
         // See if we've permission to pick current image
-        status = await Permissions.CheckStatusAsync<Permissions.Media>();
+        status = await Microsoft.Maui.ApplicationModel.Permissions.CheckStatusAsync<Microsoft.Maui.ApplicationModel.Permissions.Media>();
         if (status != PermissionStatus.Granted)  // No pick permission
         {
             try
             {
-                status = await Permissions.RequestAsync<Permissions.Media>();  // Ask for one
+                status = await Microsoft.Maui.ApplicationModel.Permissions.RequestAsync<Microsoft.Maui.ApplicationModel.Permissions.Media>();  // Ask for one
                 if (status != PermissionStatus.Granted)  // Nope
                 {
                     throw new Exception("Failed to request Media permission. Please enable this permission manually in system settings.");

@@ -8,7 +8,6 @@ using Microsoft.Maui.Graphics;
 
 namespace ObsaLia.Views.Component;
 
-[XamlFilePath("Views\\Component\\TextField.xaml")]
 public partial class TextField
 {
 	public enum TextContentType

@@ -1,0 +1,45 @@
+using MobileApi;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using ObsaLia.Host;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ObsaLia.Tests;
+
+/// <summary>
+/// The server stand-in, started once on a free loopback port that the app's Api.Endpoint reads
+/// from MOBILE_API_HOST/MOBILE_API_PORT, and the phone host that starts the app against it.
+/// </summary>
+public static class TestApp
+{
+    private static readonly Lazy<ServerState> server = new(() =>
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Environment.SetEnvironmentVariable("MOBILE_API_HOST", "http://127.0.0.1");
+        Environment.SetEnvironmentVariable("MOBILE_API_PORT", port.ToString());
+        var app = MobileApi.Program.Create(new[] { "--urls", $"http://127.0.0.1:{port}" });
+        app.StartAsync().GetAwaiter().GetResult();
+        return app.Services.GetRequiredService<ServerState>();
+    });
+
+    /// <summary>The server's state, back at its seed.</summary>
+    public static ServerState Server
+    {
+        get
+        {
+            server.Value.Reset();
+            return server.Value;
+        }
+    }
+
+    /// <summary>Starts the app on a new phone (empty storage) against the server.</summary>
+    public static Task<PhoneHost> Start(Action<PhoneHost>? before = null)
+    {
+        _ = server.Value;
+        return PhoneHost.StartAsync(before, print: _ => { });
+    }
+}
