@@ -198,6 +198,7 @@ public sealed class PhoneHost : IDisposable
     public Task<T> Run<T>(Func<T> f) => Main.InvokeAsync(f);
     public Task Run(Action a) => Main.InvokeAsync(a);
     public Task Run(Func<Task> f) => Main.InvokeAsync(f);
+    public Task<T> Run<T>(Func<Task<T>> f) => Main.InvokeAsync(f);
 
     /// <summary>Polls <paramref name="condition"/> on the UI thread until it gives a non-null, non-false value.</summary>
     public async Task<T> WaitFor<T>(Func<T?> condition, TimeSpan? timeout = null, string? what = null)

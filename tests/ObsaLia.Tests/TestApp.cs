@@ -36,6 +36,22 @@ public static class TestApp
         }
     }
 
+    /// <summary>
+    /// Starts the app on a phone that kept a user's saved credentials, so the sign-in page signs in
+    /// again on arrival and goes on to Home (job: silent sign-in).
+    /// </summary>
+    public static async Task<PhoneHost> StartSignedIn(string company = "Acme Health", string username = "jdoe", string pin = "1234", Action<PhoneHost>? before = null)
+    {
+        var host = await Start(h =>
+        {
+            h.Device.SecureValues[Services.AuthenticationService.credentialsSecureStorageKey] =
+                System.Text.Json.JsonSerializer.Serialize(new { companyName = company, username, password = pin });
+            before?.Invoke(h);
+        });
+        await host.WaitForPage<Views.HomePage>();
+        return host;
+    }
+
     /// <summary>Starts the app on a new phone (empty storage) against the server.</summary>
     public static Task<PhoneHost> Start(Action<PhoneHost>? before = null)
     {
