@@ -137,7 +137,7 @@ namespace ObsaLia.Models
                 Unit = hideUnit ? null : _event.ccDesc3,
                 Position = _event.ccDesc2,
                 BidderCount = _event.acceptorCount,
-                CanBid = !isScheduler && _event.alreadyBid == false,
+                CanBid = !isScheduler && (_event.alreadyBid == false || status == OpenShiftStatus.Pending),
                 BidStatus = status,
                 BidStatusStr = status switch
                 {

@@ -446,7 +446,9 @@ public partial class OpenShiftPage : ContentPage
                     facilityPicker,
                     departmentPicker,
                     unitPicker,
+                    positionPicker,
                     datePicker,
+                    shiftPicker,
                     statusPicker,
                     buttons
                 }
