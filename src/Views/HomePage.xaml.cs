@@ -75,7 +75,7 @@ public partial class HomePage : ContentPage
         {
             var request = new Microsoft.Maui.Devices.Sensors.GeolocationRequest(Microsoft.Maui.Devices.Sensors.GeolocationAccuracy.High, TimeSpan.FromSeconds(15));
             var location = await Microsoft.Maui.Devices.Sensors.Geolocation.Default.GetLocationAsync(request, locationCancellationTokenSource.Token);
-            return location;
+            return location ?? throw new Exception("No location is available.");
         }
         catch
         {

@@ -78,7 +78,7 @@ public partial class TimecardPage : ContentPage
 
                 viewModel.MissingPunchMessage = missingPunchcount > 0 ? $"{missingPunchcount} Missing" : "All Good!";
 
-                viewModel.TotalHours = punchPairs.Any() ? punchPairs.Select(pe => pe.DurationAdjusted ?? 0).OrderBy(x => x).First() : 0;
+                viewModel.TotalHours = punchPairs.Any() ? punchPairs.Select(pe => pe.DurationAdjusted ?? 0).Sum() : 0;
                 // A null total hides the dollar label and shows the hours label instead, so
                 // "$0.00" falls back to hours.
                 viewModel.TotalDollars = punchPairs.Any() && punchPairs.First().TotalDollars != "$0.00" ? punchPairs.First().TotalDollars : null;
