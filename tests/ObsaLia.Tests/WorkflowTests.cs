@@ -63,8 +63,10 @@ public class WorkflowTests
         var list = await Tasks(host);
         var tasks = (IList<WorkflowTask>)list.ItemsSource;
         Assert.Equal(new long?[] { 8003, 7001 }, tasks.Select(t => t.Id));
-        var leave = ListCards.Text(ListCards.Card(list, tasks[0]));
-        var change = ListCards.Text(ListCards.Card(list, tasks[1]));
+        var (leaveCard, changeCard) = (ListCards.Card(list, tasks[0]), ListCards.Card(list, tasks[1]));
+        static string Icon(View card) => PhoneHost.Descendants(card).OfType<Views.Component.AppThemeIconImage>().Single(i => i.IsVisible).Glyph;
+        Assert.Equal(("\uF017", "\uF007"), (Icon(leaveCard), Icon(changeCard)));
+        var (leave, change) = (ListCards.Text(leaveCard), ListCards.Text(changeCard));
         Assert.Equal($"#8003: Jane Doe | Task Type: Leave Request | Action Type: Vacation | Details: North Clinic | Created By: Jane Doe | Created At: {new DateTime(2026, 12, 5, 10, 15, 0)}", leave);
         Assert.Equal($"#7002: Jane Doe | Task Type: Change Employee | Action Type: Personal Details | Details: North Clinic | Created By: Jane Doe | Created At: {new DateTime(2026, 12, 1, 9, 30, 0)} | Effective As Of: {new DateTime(2026, 12, 1):d}", change);
     }
@@ -77,7 +79,7 @@ public class WorkflowTests
         return page;
     }
 
-    static string Shown(PhoneHost host, WorkflowTaskReviewPage page)
+    static string Shown(WorkflowTaskReviewPage page)
         => string.Join(" | ", PhoneHost.Descendants(page).OfType<Label>().Where(l => l.IsVisible && l.Parent is VisualElement { IsVisible: true }).Select(l => l.FormattedText?.ToString() ?? l.Text));
 
     [Fact]
@@ -106,7 +108,7 @@ public class WorkflowTests
         {
             var list = await Tasks(host);
             var page = await Review(host, list, 8003, vm => vm.LeaveScheduleEvents.Count > 0);
-            Assert.Contains($"Type: Vacation | Period: {new DateTime(2027, 1, 4):d} - {new DateTime(2027, 1, 5):d} | Total Hours: 12.0", Shown(host, page));
+            Assert.Contains($"Type: Vacation | Period: {new DateTime(2027, 1, 4):d} - {new DateTime(2027, 1, 5):d} | Total Hours: 12.0", Shown(page));
             var days = page.FindByName<CollectionView>("CollectionView");
             Assert.Equal(
                 new[] { $"{new DateTime(2027, 1, 4):d} (Mon) | Hours: 8.0", $"{new DateTime(2027, 1, 5):d} (Tue) | Hours: 4.0" },
