@@ -1,7 +1,7 @@
-// Stand-in for the phone: its dialogs and its permission prompts. MAUI sends alerts, action sheets and prompts to an
+// Stand-in for the phone: its dialogs, its permission prompts and the files it hands the app. MAUI sends alerts, action sheets and prompts to an
 // internal alert manager that only a platform answers, and Essentials' Permissions has no seam on plain net10.0;
 // Lib.Harmony prefixes on Page.Display* and Permissions.BasePlatformPermission hand both to the running PhoneHost,
-// which prints, records and answers them.
+// which prints, records and answers them. A file the phone handed (a picked photo) opens from its path.
 using System.Reflection;
 using HarmonyLib;
 using static Microsoft.Maui.ApplicationModel.Permissions;
@@ -33,6 +33,7 @@ static class Patches
         harmony.Patch(permission.GetMethod(nameof(BasePlatformPermission.RequestAsync)), prefix: new HarmonyMethod(typeof(Patches), nameof(RequestStatus)));
         harmony.Patch(permission.GetMethod(nameof(BasePlatformPermission.ShouldShowRationale)), prefix: new HarmonyMethod(typeof(Patches), nameof(NoRationale)));
         harmony.Patch(permission.GetMethod(nameof(BasePlatformPermission.EnsureDeclared)), prefix: new HarmonyMethod(typeof(Patches), nameof(Declared)));
+        harmony.Patch(typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.Instance | BindingFlags.NonPublic), prefix: new HarmonyMethod(typeof(Patches), nameof(OpenRead)));
     }
 
     static PhoneHost Host => PhoneHost.Current ?? throw new InvalidOperationException("No PhoneHost is running.");
@@ -89,4 +90,10 @@ static class Patches
     }
 
     static bool Declared() => false;
+
+    static bool OpenRead(FileBase __instance, ref Task<Stream> __result)
+    {
+        __result = Task.FromResult<Stream>(File.OpenRead(__instance.FullPath));
+        return false;
+    }
 }

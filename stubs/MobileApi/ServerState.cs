@@ -51,7 +51,7 @@ public sealed class ServerState
         return (start, start.AddDays(days - 1), days);
     }
 
-    public long NextId() => Data["nextId"] is JsonNode n ? (long)(Data["nextId"] = (long)n + 1)! : (long)(Data["nextId"] = 10_000)!;
+    public long NextId() => Data["nextId"] is JsonNode n ? (long)(Data["nextId"] = (long)n + 1)! : (long)(Data["nextId"] = 10_000L)!;
 }
 
 /// <summary>One request: the posted body and, when its session token is live, the caller.</summary>
