@@ -50,8 +50,17 @@ public partial class ProfileDetails : BindableObject {
 
     }
 
+    /// <summary>
+    /// A new object holding the same values. MemberwiseClone is not used: on a BindableObject it
+    /// would share the property store, so editing the copy would edit the original too.
+    /// </summary>
     public ProfileDetails ShallowCopy() {
-        return (ProfileDetails)MemberwiseClone();
+        return new ProfileDetails() {
+            FirstName = FirstName, LastName = LastName, BirthDate = BirthDate, HireDate = HireDate,
+            AddressLine1 = AddressLine1, AddressLine2 = AddressLine2, City = City, State = State, Zipcode = Zipcode,
+            CellPhoneNumber = CellPhoneNumber, HomePhoneNumber = HomePhoneNumber, WorkPhoneNumber = WorkPhoneNumber,
+            WorkEmailAddress = WorkEmailAddress, PersonalEmailAddress = PersonalEmailAddress
+        };
     }
 
     /// <summary>

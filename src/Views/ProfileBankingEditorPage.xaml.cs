@@ -44,13 +44,22 @@ public partial class ProfileBankingEditorPage : ContentPage
             return; // exit if validation fails
         }
 
+        await SendEmployeeBankingUpdate(viewModel.CurrentBankAccount);
+    }
+
+    /// <summary>
+    /// Sends the update under the loading popup, shows the result and goes back; Delete sends one
+    /// too.
+    /// </summary>
+    private async Task SendEmployeeBankingUpdate(Banking bankAccount)
+    {
         var popup = Common.GetLoadingPopup();
         this.ShowPopup(popup);
 
         try
         {
             // 1. Call the update method
-            string response = await employeeProfileService.UpdateEmployeeBanking(viewModel.CurrentBankAccount);
+            string response = await employeeProfileService.UpdateEmployeeBanking(bankAccount);
 
              // 2. Handle the response
              if (!string.IsNullOrEmpty(response))
@@ -109,8 +118,13 @@ public partial class ProfileBankingEditorPage : ContentPage
         await SubmitEmployeeBankingUpdate();
     }
 
-    private void DeleteToolbarItem_Clicked(object sender, EventArgs e)
+    private async void DeleteToolbarItem_Clicked(object sender, EventArgs e)
     {
-
+        var bankAccount = ((BankAccountEditorViewModel)BindingContext).CurrentBankAccount;
+        // The account's id with no account number asks for the account's removal.
+        if (await DisplayAlert("Delete Bank Account", "Ask for this bank account to be removed?", "Delete", "Cancel"))
+        {
+            await SendEmployeeBankingUpdate(new Banking { Id = bankAccount.Id, IsCheckingAccount = bankAccount.IsCheckingAccount });
+        }
     }
 }

@@ -43,12 +43,21 @@ public partial class ProfileCertificationsEditorPage : ContentPage
             return;
         }
 
+        await this.SendEmployeeCertificationUpdate(viewModel.CurrentCertification);
+    }
+
+    /// <summary>
+    /// Sends the update under the loading popup, shows the result and goes back; Delete sends one
+    /// too.
+    /// </summary>
+    private async Task SendEmployeeCertificationUpdate(Certification certification)
+    {
         var popup = Common.GetLoadingPopup("Loading...");
         this.ShowPopup(popup);
 
         try
         {
-            var responseMessage = await this.employeeProfileService.UpdateEmployeeCertification(viewModel.CurrentCertification);
+            var responseMessage = await this.employeeProfileService.UpdateEmployeeCertification(certification);
             if (responseMessage is not null)
             {
                 await this.DisplayAlert("Update Processed", responseMessage, "OK");
@@ -129,7 +138,13 @@ public partial class ProfileCertificationsEditorPage : ContentPage
         await this.SubmitEmployeeCertificationUpdate();
     }
 
-    private void DeleteToolbarItem_Clicked(object sender, EventArgs e)
+    private async void DeleteToolbarItem_Clicked(object sender, EventArgs e)
     {
+        var certification = ((CertificationEditorViewModel)this.BindingContext).CurrentCertification;
+        // The slot's id with no type asks for the certification's removal.
+        if (await this.DisplayAlert("Delete Certification", "Ask for this certification to be removed?", "Delete", "Cancel"))
+        {
+            await this.SendEmployeeCertificationUpdate(new Certification { Id = certification.Id, Index = certification.Index });
+        }
     }
 }

@@ -47,12 +47,21 @@ public partial class ProfileEmergencyContactEditorPage : ContentPage
         }
 
         // If not, submit everything.
+        await SendEmergencyContactChanges(viewModel.CurrentEmergencyContact);
+    }
+
+    /// <summary>
+    /// Sends the update under the loading popup, shows the result and goes back; Delete sends one
+    /// too.
+    /// </summary>
+    private async Task SendEmergencyContactChanges(EmergencyContact emergencyContact)
+    {
         Popup loadingPopup = Common.GetLoadingPopup("Loading...");
         this.ShowPopup(loadingPopup);
 
         try
         {
-            string? updateResult = await employeeProfileService.UpdateEmployeeEmergencyContact(viewModel.CurrentEmergencyContact);
+            string? updateResult = await employeeProfileService.UpdateEmployeeEmergencyContact(emergencyContact);
 
             // A non-null result is still followed by invalidation and navigation back, so the user
             // is told and the page closes anyway.
@@ -116,7 +125,13 @@ public partial class ProfileEmergencyContactEditorPage : ContentPage
         await SubmitEmergencyContactChanges();
     }
 
-    private void DeleteToolbarItem_Clicked(object sender, EventArgs e)
+    private async void DeleteToolbarItem_Clicked(object sender, EventArgs e)
     {
+        EmergencyContact emergencyContact = ((EmergencyContactEditorViewModel) BindingContext).CurrentEmergencyContact;
+        // The slot's id with no name asks for the contact's removal.
+        if (await DisplayAlert("Delete Emergency Contact", "Ask for this emergency contact to be removed?", "Delete", "Cancel"))
+        {
+            await SendEmergencyContactChanges(new EmergencyContact { Id = emergencyContact.Id, Index = emergencyContact.Index });
+        }
     }
 }
