@@ -29,6 +29,19 @@ public class ProfileTests
     static async Task Type(PhoneHost host, string title, string text)
         => await host.Enter(await host.Run(() => PhoneHost.Descendants(host.Find<View>(v => v is TextField t && t.Title == title || v is NumberField n && n.Title == title)).OfType<Entry>().First()), text);
 
+    /// <summary>Edits the cell phone on the details editor and submits it: a pending change.</summary>
+    public static async Task<ProfileDetailsPage> RequestCellPhoneChange(PhoneHost host, string phone)
+    {
+        var page = await Details(host);
+        await Tap(host, "Edit");
+        await host.WaitForPage<ProfileDetailsEditorPage>();
+        await Type(host, "Cell Phone Number", phone);
+        await Tap(host, "Submit");
+        await host.WaitFor(() => host.Alerts.FirstOrDefault(a => a.Title == "Update Succeeded"), what: "the change sent");
+        await host.WaitFor(() => host.CurrentPage == page && Warning(page) == "1 Changes Pending Review", what: "one pending change");
+        return page;
+    }
+
     static async Task Pick(PhoneHost host, string title, Func<object, bool> item)
     {
         var picker = await host.Run(() => PhoneHost.Descendants(host.Find<PickerField>(p => p.Title == title)).OfType<Picker>().First());

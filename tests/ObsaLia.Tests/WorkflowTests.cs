@@ -1,3 +1,5 @@
+using System.Text.Json.Nodes;
+using MobileApi;
 using ObsaLia.Host;
 using ObsaLia.Models;
 using ObsaLia.Views;
@@ -35,7 +37,9 @@ public class WorkflowTests
     {
         _ = TestApp.Server;
         using var host = await TestApp.StartSignedIn();
-        await host.GoTo("WorkflowChangePage", new Dictionary<string, object> { ["WorkflowType"] = "EMPLOYEE_UPDATE", ["WorkflowItemType"] = "ChangeEmployee" });
+        await ProfileTests.RequestCellPhoneChange(host, "5550001111");
+        await host.Tap(host.Find<Grid>(g => g.GestureRecognizers.Count > 0)!);
+        await host.WaitForPage<WorkflowChangePage>();
         var list = await ListCards.List(host, c => c.ItemsSource is IList<WorkflowChangeSummary> { Count: > 0 });
         var summary = ((IList<WorkflowChangeSummary>)list.ItemsSource).Single();
         Assert.Equal("Change Employee | # of Fields Modified: 1", ListCards.Text(ListCards.Card(list, summary)));
@@ -43,7 +47,17 @@ public class WorkflowTests
         await host.Select(list, summary);
         await host.WaitForPage<WorkflowChangeDetailPage>();
         var fields = await ListCards.List(host, c => c.ItemsSource is IList<WorkflowChange> { Count: > 0 });
-        Assert.Equal("Cell Phone | Old: 5551234567 | New: 5550001111", ListCards.Text(ListCards.Card(fields, ((IList<WorkflowChange>)fields.ItemsSource).Single())));
+        Assert.Equal("Cell Phone Number | Old: 5551234567 | New: 5550001111", ListCards.Text(ListCards.Card(fields, ((IList<WorkflowChange>)fields.ItemsSource).Single())));
+    }
+
+    /// <summary>Jane Doe asks for a new cell phone through her profile editor; the server's pending change.</summary>
+    static async Task<JsonObject> PendingCellPhoneChange(ServerState server)
+    {
+        using (var employee = await TestApp.StartSignedIn())
+        {
+            await ProfileTests.RequestCellPhoneChange(employee, "5550001111");
+        }
+        return server.List("changes").Single()!.AsObject();
     }
 
     static Task<PhoneHost> Approver() => TestApp.StartSignedIn(username: "msmith", pin: "4321");
@@ -58,17 +72,16 @@ public class WorkflowTests
     [Fact]
     public async Task ApproverSeesTasksNewestFirstWithACardPerType()
     {
-        _ = TestApp.Server;
+        var change = await PendingCellPhoneChange(TestApp.Server);
         using var host = await Approver();
         var list = await Tasks(host);
         var tasks = (IList<WorkflowTask>)list.ItemsSource;
-        Assert.Equal(new long?[] { 8003, 7001 }, tasks.Select(t => t.Id));
-        var (leaveCard, changeCard) = (ListCards.Card(list, tasks[0]), ListCards.Card(list, tasks[1]));
+        Assert.Equal(new long?[] { (long)change["workflowId"]!, 8003 }, tasks.Select(t => t.Id));
+        var (changeCard, leaveCard) = (ListCards.Card(list, tasks[0]), ListCards.Card(list, tasks[1]));
         static string Icon(View card) => PhoneHost.Descendants(card).OfType<Views.Component.AppThemeIconImage>().Single(i => i.IsVisible).Glyph;
         Assert.Equal(("\uF017", "\uF007"), (Icon(leaveCard), Icon(changeCard)));
-        var (leave, change) = (ListCards.Text(leaveCard), ListCards.Text(changeCard));
-        Assert.Equal($"#8003: Jane Doe | Task Type: Leave Request | Action Type: Vacation | Details: North Clinic | Created By: Jane Doe | Created At: {new DateTime(2026, 12, 5, 10, 15, 0)}", leave);
-        Assert.Equal($"#7002: Jane Doe | Task Type: Change Employee | Action Type: Personal Details | Details: North Clinic | Created By: Jane Doe | Created At: {new DateTime(2026, 12, 1, 9, 30, 0)} | Effective As Of: {new DateTime(2026, 12, 1):d}", change);
+        Assert.Equal($"#8003: Jane Doe | Task Type: Leave Request | Action Type: Vacation | Details: North Clinic | Created By: Jane Doe | Created At: {new DateTime(2026, 12, 5, 10, 15, 0)}", ListCards.Text(leaveCard));
+        Assert.Equal($"#{change["workflowItemId"]}: Jane Doe | Task Type: Change Employee | Action Type: Personal Details | Details: North Clinic | Created By: Jane Doe | Created At: {DateTime.Parse((string)change["createdDate"]!)} | Effective As Of: {DateTime.Today:d}", ListCards.Text(changeCard));
     }
 
     static async Task<WorkflowTaskReviewPage> Review(PhoneHost host, CollectionView list, long id, Func<WorkflowTaskReviewViewModel, bool> loaded)
@@ -86,11 +99,12 @@ public class WorkflowTests
     public async Task ApprovingAChangeAppliesItToTheProfile()
     {
         var server = TestApp.Server;
+        var change = await PendingCellPhoneChange(server);
         using var host = await Approver();
         var list = await Tasks(host);
-        var page = await Review(host, list, 7001, vm => vm.WorkflowChanges.Count > 0);
+        var page = await Review(host, list, (long)change["workflowId"]!, vm => vm.WorkflowChanges.Count > 0);
         var fields = page.FindByName<CollectionView>("CollectionView");
-        Assert.Equal("Cell Phone | Old: 5551234567 | New: 5550001111", ListCards.Text(ListCards.Card(fields, page.DefaultViewModel.WorkflowChanges.Single())));
+        Assert.Equal("Cell Phone Number | Old: 5551234567 | New: 5550001111", ListCards.Text(ListCards.Card(fields, page.DefaultViewModel.WorkflowChanges.Single())));
 
         await host.Tap(host.Find<Button>(b => b.Text == "Accept")!);
         await host.WaitFor(() => host.Alerts.FirstOrDefault(a => a.Title == "Change Approved" && a.Message == "Change approved"), what: "the server's message");
@@ -116,7 +130,7 @@ public class WorkflowTests
 
             await host.Tap(host.Find<Button>(b => b.Text == "Deny")!);
             await host.WaitFor(() => host.Alerts.FirstOrDefault(a => a.Title == "Change Denied" && a.Message == "Leave request denied"), what: "the server's message");
-            await host.WaitFor(() => list.ItemsSource is IList<WorkflowTask> { Count: 1 } tasks && tasks[0].Id == 7001, what: "the task gone");
+            await host.WaitFor(() => list.ItemsSource is IList<WorkflowTask> { Count: 0 }, what: "the task gone");
         }
 
         using var employee = await TestApp.StartSignedIn();
