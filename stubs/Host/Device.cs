@@ -17,7 +17,7 @@ public record DeviceRequest(string Kind, string Text, object? Data = null);
 /// <summary>The phone's device services; one per host, installed into Essentials by <see cref="Install"/>.</summary>
 public sealed class PhoneDevice :
     ISecureStorage, IPreferences, IDeviceInfo, IAppInfo, IConnectivity, IFileSystem, IGeolocation, IMediaPicker,
-    IClipboard, IEmail, ISms, IPhoneDialer, IBrowser, IMap, IShare, ILauncher, IDeviceDisplay
+    IClipboard, IEmail, ISms, IPhoneDialer, IBrowser, IMap, IShare, IDeviceDisplay
 {
     readonly Action<string> print;
 
@@ -71,7 +71,6 @@ public sealed class PhoneDevice :
         Seam(typeof(Browser), "SetDefault", this);
         Seam(typeof(Map), "SetDefault", this);
         Seam(typeof(Share), "SetDefault", this);
-        Seam(typeof(Launcher), "SetDefault", this);
         Seam(typeof(DeviceDisplay), "SetCurrent", this);
         // VersionTracking's own implementation, reading these preferences and this app info.
         var tracking = typeof(VersionTracking).Assembly.GetType("Microsoft.Maui.ApplicationModel.VersionTrackingImplementation", true)!;
@@ -210,24 +209,12 @@ public sealed class PhoneDevice :
     public bool IsSupported => true;
     public void Open(string number) => Record("PhoneDialer", number);
 
-    // Browser, Launcher
+    // Browser
     public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
     {
         Record("Browser", uri.ToString(), uri);
         return Task.FromResult(true);
     }
-    public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
-    public Task<bool> OpenAsync(Uri uri)
-    {
-        Record("Launcher", uri.ToString(), uri);
-        return Task.FromResult(true);
-    }
-    public Task<bool> OpenAsync(OpenFileRequest request)
-    {
-        Record("Launcher", request.File?.FullPath ?? "", request);
-        return Task.FromResult(true);
-    }
-    public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
 
     // Map
     public Task OpenAsync(double latitude, double longitude, MapLaunchOptions options)
