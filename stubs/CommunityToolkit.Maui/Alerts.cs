@@ -9,19 +9,13 @@ public class Toast
     /// <summary>Raised by every Show with the toast's text; the stand-in's whole "screen".</summary>
     public static event Action<string>? Shown;
 
-    Toast(string text, ToastDuration duration)
-    {
-        Text = text;
-        Duration = duration;
-    }
+    Toast(string text) => Text = text;
 
     public string Text { get; }
 
-    public ToastDuration Duration { get; }
-
-    /// <summary>textSize is accepted for call compatibility and ignored.</summary>
+    /// <summary>duration and textSize are accepted for call compatibility; there is no screen to time or size.</summary>
     public static Toast Make(string text, ToastDuration duration = ToastDuration.Short, double textSize = 14) =>
-        new(text, duration);
+        new(text);
 
     public Task Show(CancellationToken token = default)
     {

@@ -4,16 +4,8 @@ namespace CommunityToolkit.Maui.Animations;
 
 public abstract class BaseAnimation<T> : BindableObject where T : VisualElement
 {
-    public static readonly BindableProperty LengthProperty =
-        BindableProperty.Create(nameof(Length), typeof(uint), typeof(BaseAnimation<T>), 250u);
-
-    protected BaseAnimation(uint defaultLength = 250) => Length = defaultLength;
-
-    /// <summary>Duration in milliseconds.</summary>
-    public uint Length
+    protected BaseAnimation(uint defaultLength = 250)
     {
-        get => (uint)GetValue(LengthProperty);
-        set => SetValue(LengthProperty, value);
     }
 
     public abstract Task Animate(T view);

@@ -121,8 +121,6 @@ public static class GridRowsColumns
 {
     public static GridLength Star => GridLength.Star;
 
-    public static GridLength Auto => GridLength.Auto;
-
     public static class Columns
     {
         public static ColumnDefinitionCollection Define(params GridLength[] widths) =>
