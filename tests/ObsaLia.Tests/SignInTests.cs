@@ -136,6 +136,7 @@ public class SignInTests
     {
         var server = TestApp.Server;
         using var host = await TestApp.StartSignedIn();
+        await host.Idle(TimeSpan.FromMilliseconds(500));
         server.Sessions.Clear();
         var alerts = await host.Run(() => host.Services.GetRequiredService<AlertService>().GetAlerts());
         Assert.Equal("Welcome", alerts.Single().Subject);
