@@ -40,8 +40,6 @@ public sealed class PhoneDevice :
     public NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
     /// <summary>Where the phone is; null means no fix (GetLocationAsync returns null).</summary>
     public Location? Location { get; set; } = new(40.7128, -74.0060) { Accuracy = 10 };
-    /// <summary>When true the photo picker/camera is cancelled by the user (returns null).</summary>
-    public bool MediaPickerCancels { get; set; }
     public string? ClipboardText { get; private set; }
     public string AppVersion { get; set; } = "1.0.0";
     public string AppBuild { get; set; } = "1";
@@ -131,12 +129,6 @@ public sealed class PhoneDevice :
     public IEnumerable<ConnectionProfile> ConnectionProfiles =>
         NetworkAccess == NetworkAccess.None ? Array.Empty<ConnectionProfile>() : new[] { ConnectionProfile.WiFi };
     public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged;
-    /// <summary>Changes the network state and raises ConnectivityChanged as the phone would.</summary>
-    public void SetNetwork(NetworkAccess access)
-    {
-        NetworkAccess = access;
-        ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(access, ConnectionProfiles));
-    }
 
     // FileSystem
     public string CacheDirectory => Path.Combine(Folder, "cache");
@@ -160,11 +152,6 @@ public sealed class PhoneDevice :
     public bool IsCaptureSupported => true;
     Task<FileResult?> Photo(string how)
     {
-        if (MediaPickerCancels)
-        {
-            print($"DEVICE MediaPicker: {how} cancelled");
-            return Task.FromResult<FileResult?>(null);
-        }
         var path = Path.Combine(CacheDirectory, $"photo-{Guid.NewGuid():N}.png");
         File.WriteAllBytes(path, Png);
         Record("MediaPicker", $"{how} {Path.GetFileName(path)}", path);

@@ -46,8 +46,6 @@ public sealed class PhoneHost : IDisposable
     public List<Alert> Alerts { get; } = new();
     /// <summary>Answers for the next dialogs, in order: the button text (alert/action sheet) or the text typed (prompt); null = cancel.</summary>
     public ConcurrentQueue<string?> AlertAnswers { get; } = new();
-    /// <summary>Answers a dialog when <see cref="AlertAnswers"/> is empty; return the default to accept it.</summary>
-    public Func<Alert, string?>? AnswerDialog { get; set; }
     public List<string> Toasts { get; } = new();
     public List<Popup> Popups { get; } = new();
     /// <summary>Requests that leave the app (e-mail, SMS, dialer, browser, map, share, settings, permission prompts).</summary>
@@ -130,11 +128,11 @@ public sealed class PhoneHost : IDisposable
         _ => page,
     };
 
-    /// <summary>Shows a dialog: prints it, answers it (queue, then callback, then the default button) and records it.</summary>
+    /// <summary>Shows a dialog: prints it, answers it (queue, then the default button) and records it.</summary>
     internal string? ShowDialog(Page page, Alert alert)
     {
         var fallback = alert.Kind == "PROMPT" ? alert.Answer : alert.Buttons.FirstOrDefault() ?? alert.Cancel;
-        var answer = AlertAnswers.TryDequeue(out var queued) ? queued : AnswerDialog is { } f ? f(alert with { Answer = fallback }) : fallback;
+        var answer = AlertAnswers.TryDequeue(out var queued) ? queued : fallback;
         alert = alert with { Answer = answer };
         lock (gate) Alerts.Add(alert);
         var buttons = string.Join("/", alert.Buttons.Append(alert.Cancel).Where(b => b is not null));
