@@ -221,14 +221,15 @@ public sealed class PhoneHost : IDisposable
     public Task<TPage> WaitForPage<TPage>(TimeSpan? timeout = null) where TPage : Page =>
         WaitFor(() => CurrentPage as TPage, timeout, typeof(TPage).Name);
 
-    /// <summary>Waits until the UI thread has had nothing to do and nothing was printed for <paramref name="quiet"/>.</summary>
-    public async Task Idle(TimeSpan quiet, TimeSpan? timeout = null)
+    /// <summary>Waits until the UI thread has had nothing to do and nothing was printed for <paramref name="quiet"/>;
+    /// with <paramref name="shownOnly"/>, until only nothing was printed (an animation may keep the UI thread busy).</summary>
+    public async Task Idle(TimeSpan quiet, TimeSpan? timeout = null, bool shownOnly = false)
     {
         var end = DateTime.UtcNow + (timeout ?? DefaultTimeout);
         while (DateTime.UtcNow < end)
         {
-            var since = DateTime.UtcNow - (Main.LastActivity > lastPrint ? Main.LastActivity : lastPrint);
-            if (Main.IsIdle && since >= quiet) return;
+            var since = DateTime.UtcNow - (!shownOnly && Main.LastActivity > lastPrint ? Main.LastActivity : lastPrint);
+            if ((shownOnly || Main.IsIdle) && since >= quiet) return;
             await Task.Delay(50);
         }
     }

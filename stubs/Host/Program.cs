@@ -1,6 +1,7 @@
 // Stand-in for the phone: `dotnet run --project stubs/Host [-- --answer TEXT ... --quiet SECONDS]` starts the app
-// as Android would, prints each page, dialog, toast and popup it shows, and exits once the app has been idle for
-// a moment (default 3 s). Each --answer answers the next dialog (button text or prompt text).
+// as Android would, prints each page, dialog, toast and popup it shows, and exits once the app has shown nothing
+// new for a moment (default 3 s), even while an animation turns. Each --answer answers the next dialog (button text
+// or prompt text).
 using ObsaLia.Host;
 
 var answers = new List<string>();
@@ -12,6 +13,6 @@ for (var i = 0; i + 1 < args.Length; i += 2)
 }
 
 using var host = await PhoneHost.StartAsync(h => answers.ForEach(a => h.AlertAnswers.Enqueue(a)));
-await host.Idle(TimeSpan.FromSeconds(quiet), TimeSpan.FromSeconds(120));
+await host.Idle(TimeSpan.FromSeconds(quiet), TimeSpan.FromSeconds(120), shownOnly: true);
 Console.WriteLine($"IDLE {host.CurrentPage?.GetType().FullName} ({host.Pages.Count} pages, {host.Alerts.Count} dialogs, {host.Errors.Count} errors)");
 return host.Errors.Count == 0 ? 0 : 1;
