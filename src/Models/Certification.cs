@@ -41,10 +41,23 @@ public partial class Certification : BindableObject
     #endregion
 
     /// <summary>
-    /// MemberwiseClone copies field values only; Type is a record reference and the strings are
-    /// shared, which is fine while both stay immutable.
+    /// A new object holding the same values. MemberwiseClone is not used: on a BindableObject it
+    /// would share the property store, so editing the copy would edit the original too.
     /// </summary>
-    public Certification ShallowCopy() => (Certification)MemberwiseClone();
+    public Certification ShallowCopy() => new()
+    {
+        Id = Id,
+        CompanyId = CompanyId,
+        EmployeeOid = EmployeeOid,
+        Type = Type,
+        CertificationNumber = CertificationNumber,
+        HasCertificationDate = HasCertificationDate,
+        CertificationDate = CertificationDate,
+        EffectiveDate = EffectiveDate,
+        ExpirationDate = ExpirationDate,
+        Notes = Notes,
+        Index = Index
+    };
 
     /// <summary>
     /// Returns every failed rule at once; an empty list means the entry passed.

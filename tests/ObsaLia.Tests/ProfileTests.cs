@@ -221,6 +221,16 @@ public class ProfileTests
         Assert.Equal("ACLS-1001", (string?)added["apply"]!["certificationLicenseNumberFour"]);
 
         await host.WaitFor(() => certifications.Count == 3);
+        var cpr = certifications[1];
+        var (number, hasDate) = (cpr.CertificationNumber, cpr.HasCertificationDate);
+        await host.Select(host.Find<CollectionView>()!, cpr);
+        await host.WaitForPage<ProfileCertificationsEditorPage>();
+        await Type(host, "Certification/License Number", "CPR-NOT-SAVED");
+        await host.GoTo("..");
+        await host.WaitFor(() => host.CurrentPage == page, what: "backed out to the list");
+        Assert.Equal((number, hasDate), (cpr.CertificationNumber, cpr.HasCertificationDate));
+        Assert.Single(Changes(server, "ChangeEmployeeCertification"));
+
         await host.Select(host.Find<CollectionView>()!, certifications[1]);
         await host.WaitForPage<ProfileCertificationsEditorPage>();
         await Type(host, "Certification/License Number", "CPR-9000");
