@@ -68,11 +68,13 @@ public static class Common
 
     /// <summary>
     /// A notification's data names the page in "route"; its other entries are the page's parameters.
+    /// A page name (no leading "//") opens above Home.
     /// </summary>
     public static (string uri, IDictionary<string, object> parameters) GetRouteFromNotificationData(Dictionary<string, string> data)
     {
         var parameters = data.Where(kv => kv.Key != "route").ToDictionary(kv => kv.Key, kv => (object)kv.Value);
-        return (data.TryGetValue("route", out var route) && !string.IsNullOrEmpty(route) ? route : DefaultRoute, parameters);
+        var route = data.TryGetValue("route", out var value) && !string.IsNullOrEmpty(value) ? value : DefaultRoute;
+        return (route.StartsWith("//") ? route : $"{DefaultRoute}/HomePage/{route}", parameters);
     }
 
     public static void SetNextRoute((string uri, IDictionary<string, object> parameters) route) => nextRoute = route;

@@ -33,7 +33,7 @@ public partial class MessengerConversationPage : ContentPage
     /// A value above zero narrows the thread to one conversation after each load; a send also uses
     /// it in place of the view model's choice.
     /// </summary>
-    [AutoBindable] private readonly long _conversationId;
+    [AutoBindable(OnChanged = nameof(ConversationIdChanged))] private readonly long _conversationId;
     [AutoBindable] private readonly long? _recipientId;
 
     /// <summary>

@@ -173,5 +173,17 @@ public class HomeTests
         });
         await cold.WaitForPage<ConsentPage>();
         Assert.DoesNotContain(cold.Pages, p => p is HomePage);
+
+        // A page name opens above Home, and Back leads there, not to sign-in.
+        using var named = await TestApp.Start(h =>
+        {
+            h.Device.SecureValues[Services.AuthenticationService.credentialsSecureStorageKey] = """{"companyName":"Acme Health","username":"jdoe","password":"1234"}""";
+            Common.SetNextRoute(Common.GetRouteFromNotificationData(new() { ["route"] = "MessengerConversationPage", ["TopicId"] = "801" }));
+        });
+        var conversation = await named.WaitForPage<MessengerConversationPage>();
+        Assert.Equal(801, conversation.TopicId);
+        Assert.Equal("//HomeGroup/HomePage/MessengerConversationPage", await named.Run(() => named.Shell!.CurrentState.Location.OriginalString));
+        await named.GoTo("..");
+        await named.WaitForPage<HomePage>();
     }
 }
