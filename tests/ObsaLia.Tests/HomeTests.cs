@@ -166,20 +166,17 @@ public class HomeTests
             await host.WaitForPage<TimecardPage>();
         }
         // A cold start: the data is kept and sign-in goes there instead of Home.
-        using var cold = await TestApp.Start(h =>
+        static Task<PhoneHost> ColdStart(Dictionary<string, string> data) => TestApp.Start(h =>
         {
             h.Device.SecureValues[Services.AuthenticationService.credentialsSecureStorageKey] = """{"companyName":"Acme Health","username":"jdoe","password":"1234"}""";
-            Common.SetNextRoute(Common.GetRouteFromNotificationData(new() { ["route"] = "//ConsentPage" }));
+            Common.SetNextRoute(Common.GetRouteFromNotificationData(data));
         });
+        using var cold = await ColdStart(new() { ["route"] = "//ConsentPage" });
         await cold.WaitForPage<ConsentPage>();
         Assert.DoesNotContain(cold.Pages, p => p is HomePage);
 
         // A page name opens above Home, and Back leads there, not to sign-in.
-        using var named = await TestApp.Start(h =>
-        {
-            h.Device.SecureValues[Services.AuthenticationService.credentialsSecureStorageKey] = """{"companyName":"Acme Health","username":"jdoe","password":"1234"}""";
-            Common.SetNextRoute(Common.GetRouteFromNotificationData(new() { ["route"] = "MessengerConversationPage", ["TopicId"] = "801" }));
-        });
+        using var named = await ColdStart(new() { ["route"] = "MessengerConversationPage", ["TopicId"] = "801" });
         var conversation = await named.WaitForPage<MessengerConversationPage>();
         Assert.Equal(801, conversation.TopicId);
         Assert.Equal("//HomeGroup/HomePage/MessengerConversationPage", await named.Run(() => named.Shell!.CurrentState.Location.OriginalString));
