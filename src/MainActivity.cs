@@ -69,11 +69,11 @@ public class MainActivity : MauiAppCompatActivity
     }
 
     /// <summary>
-    /// This overload receives a PersistableBundle, so the checks run only where Android calls it.
+    /// The overload Android calls on every launch, so the checks run each time the activity starts.
     /// </summary>
-    public override void OnCreate(Bundle? savedInstanceState, PersistableBundle? persistentState)
+    protected override void OnCreate(Bundle? savedInstanceState)
     {
-        base.OnCreate(savedInstanceState, persistentState);
+        base.OnCreate(savedInstanceState);
         IsPlayServicesAvailable();
         CreateNotificationChannel();
     }

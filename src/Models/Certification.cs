@@ -115,8 +115,8 @@ public partial class Certification : BindableObject
                 CertificationNumber = employeeProfile.certificationLicenseNumberOne,
                 CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateOne, out var dt) ? dt : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateOne),
-                EffectiveDate = DateTime.Parse(employeeProfile.certificationLicenseEffectiveDateOne),
-                ExpirationDate = DateTime.Parse(employeeProfile.certificationLicenseExpirationDateOne),
+                EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateOne, out var effective) ? effective : null,
+                ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateOne, out var expiration) ? expiration : null,
                 Notes = employeeProfile.certificationLicenseNotesOne,
                 Index = 0
             });
@@ -132,8 +132,8 @@ public partial class Certification : BindableObject
                 CertificationNumber = employeeProfile.certificationLicenseNumberTwo,
                 CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateTwo, out var d) ? d : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateTwo),
-                EffectiveDate = DateTime.Parse(employeeProfile.certificationLicenseEffectiveDateTwo),
-                ExpirationDate = DateTime.Parse(employeeProfile.certificationLicenseExpirationDateTwo),
+                EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateTwo, out var effective) ? effective : null,
+                ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateTwo, out var expiration) ? expiration : null,
                 Notes = employeeProfile.certificationLicenseNotesTwo,
                 Index = 1
             });
@@ -149,8 +149,8 @@ public partial class Certification : BindableObject
                 CertificationNumber = employeeProfile.certificationLicenseNumberThree,
                 CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateThree, out var d) ? d : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateThree),
-                EffectiveDate = DateTime.Parse(employeeProfile.certificationLicenseEffectiveDateThree),
-                ExpirationDate = DateTime.Parse(employeeProfile.certificationLicenseExpirationDateThree),
+                EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateThree, out var effective) ? effective : null,
+                ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateThree, out var expiration) ? expiration : null,
                 Notes = employeeProfile.certificationLicenseNotesThree,
                 Index = 2
             });
@@ -166,8 +166,8 @@ public partial class Certification : BindableObject
                 CertificationNumber = employeeProfile.certificationLicenseNumberFour,
                 CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateFour, out var d) ? d : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateFour),
-                EffectiveDate = DateTime.Parse(employeeProfile.certificationLicenseEffectiveDateFour),
-                ExpirationDate = DateTime.Parse(employeeProfile.certificationLicenseExpirationDateFour),
+                EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateFour, out var effective) ? effective : null,
+                ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateFour, out var expiration) ? expiration : null,
                 Notes = employeeProfile.certificationLicenseNotesFour,
                 Index = 3
             });

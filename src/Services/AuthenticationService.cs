@@ -238,14 +238,16 @@ public class AuthenticationService
 
         var logOutResponse = JsonSerializer.Deserialize<LogoutUserDataResponse?>(content);
         // Only hasException stops logout; an unparseable or null reply still clears storage below.
-        if (logOutResponse?.meta.hasException == true)
+        if (logOutResponse?.meta?.hasException == true)
         {
             throw new Exception("An exception occurred during log out: " + logOutResponse.meta.message);
         }
         // Both entries are removed so AttemptToReauthenticate cannot silently log the user back
-        // in; the old-app cache file is not touched here.
+        // in; the old-app cache file is not touched here. The in-memory session goes too.
         SecureStorage.Default.Remove(secureStorageKey);
         SecureStorage.Default.Remove(credentialsSecureStorageKey);
+        sessionResponse = null;
+        sessionToken = null;
         return true;
     }
 

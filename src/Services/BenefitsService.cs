@@ -1,5 +1,6 @@
 using static ObsaLia.Api;
 using ObsaLia.Models;
+using System.Globalization;
 using System.Text.Json;
 
 namespace ObsaLia.Services;
@@ -67,8 +68,8 @@ public class BenefitsService
         {
             leaveId = _leaveId,
             employeeOid = authenticationResponse.employeeOid,
-            startDate = startDate.ToString("MM/dd/yyyy"),
-            endDate = endDate.ToString("MM/dd/yyyy"),
+            startDate = startDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
+            endDate = endDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
             accountId = balanceSummary.AccountId,
             comment = comment,
             status = 'N'

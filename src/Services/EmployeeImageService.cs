@@ -113,9 +113,9 @@ namespace ObsaLia.Services
 
                     try 
                     {
-                        // The response status is not checked, so a rejected upload completes
-                        // without error; the cached image is not invalidated here.
-                        await this.httpClient.PostAsync(Endpoint.setEmployeePhoto, multipartContent);
+                        // A rejected upload (an error status) throws; the cached image is not
+                        // invalidated here.
+                        (await this.httpClient.PostAsync(Endpoint.setEmployeePhoto, multipartContent)).EnsureSuccessStatusCode();
                     }
                     catch
                     {

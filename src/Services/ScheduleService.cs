@@ -82,7 +82,7 @@ public class ScheduleService
         {
             var events = await GetFromEndpoint<GetScheduleEventsRequest, CurrentScheduleResponse>(httpClient, Endpoint.getScheduleEventsForDateRange, request, authenticationService);
             // A null events list in the response throws here instead of yielding an empty list.
-            return events.events.Select(se => new ScheduleEvent(se, userConfig.HideUnitFloor)).ToList();
+            return events.events.Select(se => new ScheduleEvent(se, userConfig?.HideUnitFloor ?? false)).ToList();
         }
         catch
         {

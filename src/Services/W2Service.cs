@@ -1,5 +1,6 @@
 using static ObsaLia.Api;
 using ObsaLia.Models;
+using System.Globalization;
 using System.Linq;
 
 namespace ObsaLia.Services;
@@ -75,9 +76,9 @@ public class W2Service
 
         };
 
-        // The dates use the "MM/dd/yyy" pattern. For a year of four digits this gives all four
-        // digits, for example 01/01/2023.
-        var queryString = GetReportQueryString(w2.IsCorrection ? w2.W2cReportId.Value : w2.W2ReportId.Value, authResponse.companyId, (long)w2.CostCenterId7, w2.StartDate.Value.ToString("MM/dd/yyy"), w2.EndDate.Value.ToString("MM/dd/yyy"), authResponse.userId, additionalParameters);
+        // The dates use the "MM/dd/yyy" pattern in the invariant culture, so the separator stays a
+        // slash. For a year of four digits this gives all four digits, for example 01/01/2023.
+        var queryString = GetReportQueryString(w2.IsCorrection ? w2.W2cReportId.Value : w2.W2ReportId.Value, authResponse.companyId, (long)w2.CostCenterId7, w2.StartDate.Value.ToString("MM/dd/yyy", CultureInfo.InvariantCulture), w2.EndDate.Value.ToString("MM/dd/yyy", CultureInfo.InvariantCulture), authResponse.userId, additionalParameters);
         // The document is fetched through the pay-stub request and endpoint, with the report
         // selected by the query string.
         var request = new GetPayStubRequest(authResponse.companyId, authResponse.sessionToken, queryString);

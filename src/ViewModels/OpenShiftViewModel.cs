@@ -5,8 +5,8 @@ namespace ObsaLia.ViewModels;
 
 public partial class OpenShiftViewModel : BindableObject
 {
-    [AutoBindable(DefaultValue = true)] private readonly bool _isLoading;
-    [AutoBindable(DefaultValue = false)] private readonly bool _isScheduler;
+    [AutoBindable(DefaultValue = "true")] private readonly bool _isLoading;
+    [AutoBindable(DefaultValue = "false")] private readonly bool _isScheduler;
     [AutoBindable] private readonly string _facility;
     [AutoBindable] private readonly string _department;
     [AutoBindable] private readonly string _unit;

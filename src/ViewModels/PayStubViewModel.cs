@@ -7,7 +7,7 @@ namespace ObsaLia.ViewModels;
 
 public partial class PayStubViewModel : BindableObject
 {
-    [AutoBindable(DefaultValue = true)] private readonly bool _isLoading;
+    [AutoBindable(DefaultValue = "true")] private readonly bool _isLoading;
     /// <summary>
     /// A range collection lets loaded stubs be added in one batch.
     /// </summary>

@@ -4,7 +4,7 @@ namespace ObsaLia.ViewModels;
 
 public partial class ProfileDetailsViewModel : BindableObject
 {
-    [AutoBindable(DefaultValue = true)] private readonly bool _isLoading;
+    [AutoBindable(DefaultValue = "true")] private readonly bool _isLoading;
 
     /// <summary>
     /// "N Changes Pending Review", or null to hide the banner.

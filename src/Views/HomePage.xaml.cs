@@ -103,7 +103,7 @@ public partial class HomePage : ContentPage
             locationPopup.Close();
             // When GPS is not required the punch proceeds with a null location; only a required
             // location aborts here.
-            if (userConfig.RequireGPS_punch)
+            if (userConfig?.RequireGPS_punch == true)
             {
                 await DisplayAlert("Location Error", $"Failed to get location: {e.Message}", "OK");
                 return;

@@ -101,7 +101,7 @@ public partial class LoginPage : ContentPage
             .Select(cs => cs.XOffset)
             .Min();
 
-        hourAnimation = new(0.1, 60 * 1000, 250);
+        hourAnimation = new(0.5, 60 * 1000, 250);
         minuteAnimation = new(6, 60 * 1000, 250);
         secondAnimation = new(6, 980, 250);
 
@@ -407,14 +407,18 @@ public partial class LoginPage : ContentPage
                 viewModel.OneTimeCode ?? ""
             );
 
-            // On a false result the page stays in Loading mode; only an exception returns to the
-            // details screen.
+            // A false result returns to the details screen with a message, as an exception does.
             if (success)
             {
                 // A one-time-code login forgets the remembered company, so the next launch does
                 // not prefill the credentials screen.
                 SecureStorage.Default.Remove(companyNameKey);
                 await EnterApplication();
+            }
+            else
+            {
+                viewModel.Mode = LoginViewModel.ViewMode.OneTimeCodeEmployeeDetails;
+                await DisplayAlert("Token Submission Error", "The one-time code was not accepted", "OK");
             }
         }
         catch (Exception ex)

@@ -169,8 +169,8 @@ public partial class MessengerConversationPage : ContentPage
 
         if (urls.Any())
         {
-            // Keys are display labels such as "Go To <url>"; a url that appears twice in one
-            // message would make ToDictionary throw.
+            // Keys are display labels such as "Go To <url>"; GetUrls gives each url once, so the
+            // labels are unique.
             var actionToUrlMap = urls.ToDictionary(url => $"Go To {url}");
             var displayedActions = new List<string>();
             displayedActions.AddRange(actionToUrlMap.Keys);
@@ -189,8 +189,8 @@ public partial class MessengerConversationPage : ContentPage
             string? url;
 
             // DisplayActionSheet returns the chosen label, so the map turns that label back into
-            // its url.
-            if (actionToUrlMap.TryGetValue(action, out url))
+            // its url; a dismissed sheet returns null.
+            if (action != null && actionToUrlMap.TryGetValue(action, out url))
             {
                 try
                 {

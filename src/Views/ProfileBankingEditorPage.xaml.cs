@@ -60,6 +60,7 @@ public partial class ProfileBankingEditorPage : ContentPage
         {
             // 1. Call the update method
             string response = await employeeProfileService.UpdateEmployeeBanking(bankAccount);
+            popup.Close();
 
              // 2. Handle the response
              if (!string.IsNullOrEmpty(response))
@@ -69,8 +70,6 @@ public partial class ProfileBankingEditorPage : ContentPage
 
             // 3. Invalidate the service (for the next trip back to the banking page)
             employeeProfileService.Invalidate();
-
-            popup.Close();
 
             // 3. Pop the current page
             await Shell.Current.GoToAsync("..");
@@ -92,17 +91,17 @@ public partial class ProfileBankingEditorPage : ContentPage
         {
             return; // early exit
         }
-        // Null fields get defaults before binding so the TwoWay fields and switch never see null;
-        // a new account starts as checking with a zero allocation.
-        bankAccount.AccountNumber ??= "";
-        bankAccount.RoutingNumber ??= "";
-        bankAccount.IsCheckingAccount ??= true;
-        bankAccount.AllocationAmount ??= 0;
-
-        var viewModel = (BankAccountEditorViewModel)BindingContext;
         // The view model edits a shallow copy, so typing changes the copy and the passed-in
         // account stays as it was until a submit succeeds.
         var bankAccountCopy = bankAccount.ShallowCopy();
+        // Null fields of the copy get defaults before binding so the TwoWay fields and switch
+        // never see null; a new account starts as checking with a zero allocation.
+        bankAccountCopy.AccountNumber ??= "";
+        bankAccountCopy.RoutingNumber ??= "";
+        bankAccountCopy.IsCheckingAccount ??= true;
+        bankAccountCopy.AllocationAmount ??= 0;
+
+        var viewModel = (BankAccountEditorViewModel)BindingContext;
         viewModel.CurrentBankAccount = bankAccountCopy;
         // Delete is enabled only for an account that already exists.
         DeleteToolbarItem.IsEnabled = bankAccountCopy.Exists;

@@ -52,6 +52,8 @@ public partial class ProfileBankingPage : ContentPage
         catch(Exception ex)
         {
             await DisplayAlert("Bank Accounts Load Error", ex.Message, "OK");
+            RefreshToolbarItem.IsEnabled = true;
+            Shell.SetTabBarIsVisible(this, true);
             return;
         }
 

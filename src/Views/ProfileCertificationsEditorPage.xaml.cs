@@ -58,13 +58,13 @@ public partial class ProfileCertificationsEditorPage : ContentPage
         try
         {
             var responseMessage = await this.employeeProfileService.UpdateEmployeeCertification(certification);
+            popup.Close();
             if (responseMessage is not null)
             {
                 await this.DisplayAlert("Update Processed", responseMessage, "OK");
             }
             // Refresh the EmployeeProfileService to recognize the update
             this.employeeProfileService.Invalidate();
-            popup.Close();
             // Go Up One Level in Shell
             await Shell.Current.GoToAsync("..");
         }

@@ -71,9 +71,15 @@ public partial class ProfileDetailsPage : ContentPage
         }
         catch (Exception ex)
         {
-            // Returning here leaves IsLoading true, both toolbar items disabled and, on a root
-            // page, the tab bar hidden, until a later load succeeds.
+            // Refresh, the tab bar and the loading flag are restored so a refresh can recover; Edit
+            // stays disabled until a load succeeds.
             await DisplayAlert("Profile Load Error", ex.Message, "OK");
+            RefreshPersonalDetailsToolbarItem.IsEnabled = true;
+            viewModel.IsLoading = false;
+            if (pageStack.Count == 1)
+            {
+                Shell.SetTabBarIsVisible(this, true);
+            }
             return;
         }
         

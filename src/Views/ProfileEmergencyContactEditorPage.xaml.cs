@@ -62,6 +62,7 @@ public partial class ProfileEmergencyContactEditorPage : ContentPage
         try
         {
             string? updateResult = await employeeProfileService.UpdateEmployeeEmergencyContact(emergencyContact);
+            loadingPopup.Close();
 
             // A non-null result is still followed by invalidation and navigation back, so the user
             // is told and the page closes anyway.
@@ -74,7 +75,6 @@ public partial class ProfileEmergencyContactEditorPage : ContentPage
             // The cached profile is dropped so the previous screen reloads the updated contacts.
             employeeProfileService.Invalidate();
 
-            loadingPopup.Close();
             await Shell.Current.GoToAsync("..");
         }
         catch (Exception ex)

@@ -48,8 +48,9 @@ public partial class ProfileEmergencyContactPage : ContentPage
         }
         catch (Exception ex)
         {
-          
             await DisplayAlert("Emergency Contacts Load Error", ex.Message, "OK");
+            RefreshToolbarItem.IsEnabled = true;
+            Shell.SetTabBarIsVisible(this, true);
             return;
         }
 

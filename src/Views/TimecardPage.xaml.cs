@@ -64,10 +64,12 @@ public partial class TimecardPage : ContentPage
             try
             {
                 var (startOfPeriod, endOfPeriod) = timecardService.GetPeriodDates(dateToLookup);
+
+                // Period dates change only after a successful fetch, so a failed load keeps the
+                // period on screen with its punches.
+                var punchPairs = await timecardService.GetPunchPairs(dateToLookup, session.currentPeriodDuration);
                 viewModel.PeriodStartDate = startOfPeriod;
                 viewModel.PeriodEndDate = endOfPeriod;
-
-                var punchPairs = await timecardService.GetPunchPairs(dateToLookup, session.currentPeriodDuration);
                 viewModel.TimecardEvents.ReplaceRange(punchPairs);
 
                 // Each pair adds 0 to 2, one for a missing in punch and one for a missing out

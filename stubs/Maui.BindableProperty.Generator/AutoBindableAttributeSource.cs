@@ -15,8 +15,8 @@ namespace Maui.BindableProperty.Generator.Core
     [global::System.AttributeUsage(global::System.AttributeTargets.Field, AllowMultiple = false, Inherited = false)]
     internal sealed class AutoBindableAttribute : global::System.Attribute
     {
-        /// <summary>The default value: C# source text (for example ""string.Empty"") or a plain constant such as true.</summary>
-        public object? DefaultValue { get; set; }
+        /// <summary>The default value as C# source text, for example ""string.Empty"" or ""true"".</summary>
+        public string? DefaultValue { get; set; }
 
         /// <summary>The name of a BindingMode member, for example nameof(BindingMode.TwoWay). OneWay when not set.</summary>
         public string? DefaultBindingMode { get; set; }

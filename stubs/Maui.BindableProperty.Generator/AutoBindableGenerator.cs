@@ -79,17 +79,8 @@ namespace Maui.BindableProperty.Generator
                 var value = arg.Value;
                 switch (arg.Key)
                 {
-                    case "DefaultValue" when !value.IsNull && value.Kind != TypedConstantKind.Array:
-                        if (value.Value is string text)
-                        {
-                            text = text.Trim();
-                            if (text.Length > 0 && text != "null")
-                                defaultValue = $"({t})({text})";
-                        }
-                        else if (value.Value is bool b)
-                            defaultValue = $"({t})({(b ? "true" : "false")})";
-                        else
-                            defaultValue = $"({t})({value.ToCSharpString()})";
+                    case "DefaultValue" when value.Value is string text && text.Trim() is { Length: > 0 } source && source != "null":
+                        defaultValue = $"({t})({source})";
                         break;
                     case "DefaultBindingMode" when value.Value is string mode && mode.Trim().Length > 0:
                         bindingMode = mode.Trim().Split('.').Last();

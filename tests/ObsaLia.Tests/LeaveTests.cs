@@ -85,6 +85,7 @@ public class LeaveTests
     public async Task RequestingLeaveSubmitsItAndHistoryShowsItSubmitted()
     {
         var server = TestApp.Server;
+        using var dots = TestApp.DateSeparator(".");
         using var host = await TestApp.StartSignedIn();
         var start = DateTime.Today.AddDays(14);
         await FillRequest(host, "Sick", start, start.AddDays(1), "Checkup");

@@ -126,9 +126,14 @@ public class MessengerTests
         var (host, topics) = await Topics();
         using var phone = host;
         var (page, conversation) = await Open(host, topics, "Holiday coverage");
+        host.AlertAnswers.Enqueue(null);
+        await host.Select(page.FindByName<CollectionView>("MessageCollectionView"), conversation.Messages.Single(m => m.Id == 8011));
+        await host.WaitFor(() => host.Alerts.FirstOrDefault(a => a.Kind == "ACTIONSHEET"), what: "the sheet dismissed");
+        await host.Idle(TimeSpan.FromMilliseconds(300));
+        Assert.Empty(host.Errors);
         await host.Select(page.FindByName<CollectionView>("MessageCollectionView"), conversation.Messages.Single(m => m.Id == 8011));
         var browser = await host.WaitFor(() => host.Requests.FirstOrDefault(r => r.Kind == "Browser"), what: "the browser");
         Assert.Equal("https://intranet.example/holidays", browser.Text);
-        Assert.Equal(new[] { "Go To https://intranet.example/holidays" }, host.Alerts.Single(a => a.Kind == "ACTIONSHEET").Buttons);
+        Assert.Equal(new[] { "Go To https://intranet.example/holidays" }, host.Alerts.Last(a => a.Kind == "ACTIONSHEET").Buttons);
     }
 }

@@ -79,6 +79,11 @@ public class ProfileTests
         server.Employee(501)!["city"] = "Chicago";
         await Tap(host, "Refresh");
         await host.WaitFor(() => Row(host, "City").Value == "Chicago", what: "the reloaded city");
+
+        TestApp.EndSession(server);
+        await Tap(host, "Refresh");
+        await AlertAfter(host, 0, "Profile Load Error");
+        await host.WaitFor(() => !((ProfileDetailsViewModel)page.BindingContext).IsLoading && host.Find<ToolbarItem>(t => t.Text == "Refresh")!.IsEnabled, what: "refresh enabled again");
     }
 
     [Fact]
@@ -199,12 +204,14 @@ public class ProfileTests
     public async Task CertificationsListAddAndEditAndAFifthIsRefused()
     {
         var server = TestApp.Server;
+        server.Employee(501)!.Remove("certificationLicenseExpirationDateThree");
         using var host = await TestApp.StartSignedIn();
         await host.GoTo("//ProfileCertificationsPage");
         var page = await host.WaitForPage<ProfileCertificationsPage>();
         var certifications = ((CertificationsViewModel)page.BindingContext).Certifications;
         await host.WaitFor(() => certifications.Count == 3, what: "three certifications");
         Assert.Equal("RN-448120", certifications[0].CertificationNumber);
+        Assert.Null(certifications[2].ExpirationDate);
 
         async Task Add()
         {
@@ -269,6 +276,8 @@ public class ProfileTests
         }
         await Add();
         await host.WaitFor(() => host.CurrentPage == page && Warning(page) == "1 Changes Pending Review", what: "one pending change");
+        var processed = host.Output.FindIndex(l => l.StartsWith("ALERT Update Processed"));
+        Assert.StartsWith("POPUP closed", host.Output[processed - 1]);
         var added = Changes(server, "ChangeEmployeeEmergencyContact").Single();
         Assert.Equal("Ann", (string?)added["apply"]!["emergencyContactFirstNameTwo"]);
         Assert.Equal(3, (long)added["apply"]!["emergencyContactRelationshipIdTwo"]!);
@@ -288,6 +297,13 @@ public class ProfileTests
         await Add();
         Assert.Equal("Cannot create more than two emergency contacts", (await AlertAfter(host, seen, "Update Error")).Message);
         Assert.Single(Changes(server, "ChangeEmployeeEmergencyContact"));
+
+        await host.GoTo("..");
+        await host.WaitFor(() => host.CurrentPage == page, what: "back on the list");
+        TestApp.EndSession(server);
+        await Tap(host, "Refresh");
+        await AlertAfter(host, seen, "Emergency Contacts Load Error");
+        await host.WaitFor(() => host.Find<ToolbarItem>(t => t.Text == "Refresh")!.IsEnabled, what: "refresh enabled again");
     }
 
     [Fact]

@@ -135,6 +135,12 @@ public class PunchTests
         await host.Tap(host.Find<ToolbarItem>(t => t.Text == "Refresh")!);
         await host.WaitFor(() => host.Find<Label>(l => l.Text == "All Good!"), what: "all good");
         Assert.Equal("Total: 40.5 hours", Total(host));
+
+        TestApp.EndSession(server);
+        await host.Tap(host.Find<Button>(b => b.Text == "Next")!);
+        await host.WaitFor(() => host.Alerts.FirstOrDefault(a => a.Title == "Load Failure"), what: "the failed load");
+        await host.WaitFor(() => !vm.IsLoading, what: "the load ended");
+        Assert.Equal(start.AddDays(-14), vm.PeriodStartDate);
     }
 
     [Fact]
@@ -168,6 +174,12 @@ public class PunchTests
             var punch = await Punch(host, "OUT");
             Assert.Equal("Location Error", punch.Title);
             Assert.Single(Punches(server));
+        }
+        server.Employee(501)!["punchTypeConfig"] = "";
+        using (var host = await Home(h => h.Device.Location = null))
+        {
+            Assert.Equal("Punch Succeeded", (await Punch(host, "IN")).Title);
+            Assert.Equal(2, Punches(server).Count);
         }
     }
 }

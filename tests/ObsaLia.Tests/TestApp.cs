@@ -52,6 +52,32 @@ public static class TestApp
         return host;
     }
 
+    /// <summary>The server forgets every session and the employee's PIN changes, so the app's saved sign-in fails.</summary>
+    public static void EndSession(ServerState server)
+    {
+        server.Sessions.Clear();
+        server.Employee(501)!["pin"] = "0000";
+    }
+
+    /// <summary>Until disposed, the phone's culture writes dates with this separator.</summary>
+    public static IDisposable DateSeparator(string separator)
+    {
+        var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+        culture.DateTimeFormat.DateSeparator = separator;
+        return new CultureScope(System.Globalization.CultureInfo.DefaultThreadCurrentCulture, culture);
+    }
+
+    sealed class CultureScope : IDisposable
+    {
+        readonly System.Globalization.CultureInfo? previous;
+        public CultureScope(System.Globalization.CultureInfo? previous, System.Globalization.CultureInfo culture)
+        {
+            this.previous = previous;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
+        public void Dispose() => System.Globalization.CultureInfo.DefaultThreadCurrentCulture = previous;
+    }
+
     /// <summary>Starts the app on a new phone (empty storage) against the server.</summary>
     public static Task<PhoneHost> Start(Action<PhoneHost>? before = null)
     {

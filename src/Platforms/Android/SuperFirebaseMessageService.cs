@@ -23,9 +23,11 @@ namespace ObsaLia.Platforms.Android
                 intent.PutExtra(key, data[key]);
             }
 
-            // A varying request code keeps PendingIntents apart, so each keeps its own extras.
+            // The receipt time in milliseconds is both the request code and the notification id, so
+            // PendingIntents keep their own extras and notifications do not replace each other.
             // Android 12+ requires Immutable or Mutable.
-            var pendingIntent = PendingIntent.GetActivity(this, System.DateTime.UtcNow.Millisecond, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
+            var notificationId = (int)(System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() % int.MaxValue);
+            var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
             var notificationManager = AndroidX.Core.App.NotificationManagerCompat.From(this);
 
@@ -52,8 +54,8 @@ namespace ObsaLia.Platforms.Android
                 .SetContentIntent(pendingIntent)
                 .Build();
 
-            // Millisecond is 0–999. Notifying with an id already shown replaces that notification.
-            notificationManager.Notify(System.DateTime.UtcNow.Millisecond, notification);
+            // Notifying with an id already shown replaces that notification.
+            notificationManager.Notify(notificationId, notification);
         }
 
         public override void OnNewToken(string token)

@@ -55,8 +55,8 @@ public partial class AppThemeIconImage: ContentView
         Content = content;
         if (Application.Current is not null)
         {
-            // The lambda captures this control, so the Application keeps it reachable until the
-            // handler is removed.
+            // The Application keeps theme handlers in a weak event manager, so this handler does
+            // not keep the control alive.
             Application.Current.RequestedThemeChanged += (_, e)
                     => CurrentAppTheme = e.RequestedTheme;
         }

@@ -17,7 +17,7 @@ public partial class HorizontalRule
 	{
 		InitializeComponent();
 		// setup binding from line width to screen or passed in width
-		Width = DeviceDisplay.MainDisplayInfo.Width;
+		Width = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density;
 		// Binding by name to this control means setting Color or Width later restyles or resizes
 		// the line without touching HorizontalLine directly.
 		HorizontalLine.SetBinding(Microsoft.Maui.Controls.Shapes.Shape.StrokeProperty, new Binding("Color", source: this));

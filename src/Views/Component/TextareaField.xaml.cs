@@ -12,10 +12,9 @@ public partial class TextareaField : ContentView
     public string _text;
 
     /// <summary>
-    /// DefaultValue is pasted into generated C# source, so the nested escapes produce a string
-    /// literal.
+    /// DefaultValue is pasted into generated C# source, so the quotes make it a string literal.
     /// </summary>
-    [AutoBindable(DefaultValue = "\"\\\"\\uf036\\\"\"")]
+    [AutoBindable(DefaultValue = "\"\uf036\"")]
     public string _iconGlyph;
 
     public TextareaField()
