@@ -205,8 +205,8 @@ namespace ObsaLia.Services
                 // lookups below are built with ToDictionary, so a duplicate id throws.
                 if (apiResponse?.messages != null && apiResponse.messages.Any() && apiResponse.employees != null)
                 {
-                    // Facility lookup
-                    var facilityLookup = apiResponse.facilities
+                    // Facility lookup; a reply without the facility list gives an empty lookup
+                    var facilityLookup = (apiResponse.facilities ?? new())
                         .Where(cc7 => cc7.id.HasValue)
                         .ToDictionary(cc7 => cc7.id!.Value, cc7 => cc7.description ?? "Unknown");
 

@@ -53,7 +53,7 @@ namespace ObsaLia.Services
                 // dates.
                 var items = apiResponse.events == null
                     ? Enumerable.Empty<OpenShift>()
-                    : apiResponse.events.Select(e => OpenShift.FromExternal(e, authData.employeeOid, userConfig.HideUnitFloor, isScheduler, authData.classifiers))
+                    : apiResponse.events.Select(e => OpenShift.FromExternal(e, authData.employeeOid, userConfig?.HideUnitFloor ?? false, isScheduler, authData.classifiers))
                     .OrderBy(os => (os.Date, os.BidStatus.HasValue ? (int)os.BidStatus.Value : 100, os.Facility, os.Id));
                 return items.ToList();
             }
