@@ -1,3 +1,4 @@
+using System.Globalization;
 using MobileApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -62,20 +63,16 @@ public static class TestApp
     /// <summary>Until disposed, the phone's culture writes dates with this separator.</summary>
     public static IDisposable DateSeparator(string separator)
     {
-        var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+        var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
         culture.DateTimeFormat.DateSeparator = separator;
-        return new CultureScope(System.Globalization.CultureInfo.DefaultThreadCurrentCulture, culture);
+        var scope = new CultureScope(CultureInfo.DefaultThreadCurrentCulture);
+        CultureInfo.DefaultThreadCurrentCulture = culture;
+        return scope;
     }
 
-    sealed class CultureScope : IDisposable
+    sealed record CultureScope(CultureInfo? Previous) : IDisposable
     {
-        readonly System.Globalization.CultureInfo? previous;
-        public CultureScope(System.Globalization.CultureInfo? previous, System.Globalization.CultureInfo culture)
-        {
-            this.previous = previous;
-            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
-        }
-        public void Dispose() => System.Globalization.CultureInfo.DefaultThreadCurrentCulture = previous;
+        public void Dispose() => CultureInfo.DefaultThreadCurrentCulture = Previous;
     }
 
     /// <summary>Starts the app on a new phone (empty storage) against the server.</summary>
