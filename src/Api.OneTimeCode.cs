@@ -12,22 +12,22 @@ namespace ObsaLia
         {
             /// <summary>
             /// A reference match short-circuits. Otherwise the inherited members must match through
-            /// base.Equals before yb and yc are compared.
+            /// base.Equals before _userId and _formValues are compared.
             /// </summary>
             public virtual bool Equals(UpdateEmployeeCertificationRequest other)
                 => (object)this == other || base.Equals(other)
-                    && EqualityComparer<string>.Default.Equals(yb, other.yb)
-                    && EqualityComparer<string>.Default.Equals(yc, other.yc);
+                    && EqualityComparer<string>.Default.Equals(_userId, other._userId)
+                    && EqualityComparer<string>.Default.Equals(_formValues, other._formValues);
 
             /// <summary>
-            /// Base state is copied through the base copy constructor first, then yb and yc. A
+            /// Base state is copied through the base copy constructor first, then _userId and _formValues. A
             /// field added to this part needs its own line here, or `with` copies lose it.
             /// </summary>
             protected UpdateEmployeeCertificationRequest(UpdateEmployeeCertificationRequest original)
                 : base((BaseExternalRequest)original)
             {
-                yb = original.yb;
-                yc = original.yc;
+                _userId = original._userId;
+                _formValues = original._formValues;
             }
 
             /// <summary>

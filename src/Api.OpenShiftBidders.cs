@@ -183,9 +183,9 @@ public partial class Api
     string formValues
   ) : BaseExternalRequest(companyId, sessionToken)
   {
-    private readonly string yb = userId;
-    private readonly string yc = formValues;
-    public string userId { get => yb; init => yb = value; }
-    public string formValues { get => yc; init => yc = value; }
+    private readonly string _userId = userId;
+    private readonly string _formValues = formValues;
+    public string userId { get => _userId; init => _userId = value; }
+    public string formValues { get => _formValues; init => _formValues = value; }
   }
 }
