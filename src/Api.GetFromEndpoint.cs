@@ -45,12 +45,12 @@ public partial class Api
     {
         HttpResponseMessage response = await httpClient.PostAsJsonAsync(endpointUrl, request);
 
-        string stream = await response.Content.ReadAsStringAsync();
+        string responseBody = await response.Content.ReadAsStringAsync();
         Res? result;
 
         try
         {
-            result = JsonSerializer.Deserialize<Res>(stream);
+            result = JsonSerializer.Deserialize<Res>(responseBody);
         }
         catch (Exception)
         {
@@ -70,11 +70,10 @@ public partial class Api
                 {
                     // A shallow copy made through the base record's with, then cast back, so the
                     // original request is left untouched when the token is replaced.
-                    var newResult = (Req)((BaseExternalRequest)request with { sessionToken = authenticationService.sessionToken ?? "" });
+                    var retryRequest = (Req)((BaseExternalRequest)request with { sessionToken = authenticationService.sessionToken ?? "" });
                     // Passes null for the authentication service so a second unauthenticated reply
                     // throws instead of signing in again; at most one retry.
-                    Res newResponse =  await GetFromEndpoint<Req, Res>(httpClient, endpointUrl, newResult, null);
-                    return newResponse;
+                    return await GetFromEndpoint<Req, Res>(httpClient, endpointUrl, retryRequest, null);
                 }
                 throw new Exception("Session could not be extended, please close and reopen the application");
             }
