@@ -24,7 +24,7 @@ namespace ObsaLia
             /// field added to this part needs its own line here, or `with` copies lose it.
             /// </summary>
             protected UpdateEmployeeCertificationRequest(UpdateEmployeeCertificationRequest original)
-                : base((BaseExternalRequest)original)
+                : base(original)
             {
                 _userId = original._userId;
                 _formValues = original._formValues;
@@ -291,7 +291,7 @@ namespace ObsaLia
             }
 
             protected GetPayStubRequest(GetPayStubRequest original)
-                : base((BaseExternalRequest)original)
+                : base(original)
             {
                 _reportQueryString = original._reportQueryString;
             }
@@ -379,7 +379,7 @@ namespace ObsaLia
             }
 
             protected GetWorkflowChangesRequest(GetWorkflowChangesRequest original)
-                : base((BaseExternalRequest)original)
+                : base(original)
             {
                 _workflowId = original._workflowId;
                 _workflowType = original._workflowType;
