@@ -105,15 +105,15 @@ public partial class Certification : BindableObject
             // Slot one looks up its type with SingleOrDefault, so an unknown or duplicated type id
             // gives a null Type (which Validate reports), while slots two to four use Single and
             // throw on no match or on more than one.
-            var ct = certificationTypes.SingleOrDefault(ct => ct.Id == employeeProfile.certificationLicenseTypeOne);
+            var certificationType = certificationTypes.SingleOrDefault(ct => ct.Id == employeeProfile.certificationLicenseTypeOne);
             certifications.Add(new()
             {
                 Id = employeeProfile.employeeCertificationOneId,
                 CompanyId = employeeProfile.companyId,
                 EmployeeOid = employeeProfile.employeeOid,
-                Type = ct,
+                Type = certificationType,
                 CertificationNumber = employeeProfile.certificationLicenseNumberOne,
-                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateOne, out var dt) ? dt : null,
+                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateOne, out var original) ? original : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateOne),
                 EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateOne, out var effective) ? effective : null,
                 ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateOne, out var expiration) ? expiration : null,
@@ -130,7 +130,7 @@ public partial class Certification : BindableObject
                 EmployeeOid = employeeProfile.employeeOid,
                 Type = certificationTypes.Single(ct => ct.Id == employeeProfile.certificationLicenseTypeTwo),
                 CertificationNumber = employeeProfile.certificationLicenseNumberTwo,
-                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateTwo, out var d) ? d : null,
+                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateTwo, out var original) ? original : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateTwo),
                 EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateTwo, out var effective) ? effective : null,
                 ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateTwo, out var expiration) ? expiration : null,
@@ -147,7 +147,7 @@ public partial class Certification : BindableObject
                 EmployeeOid = employeeProfile.employeeOid,
                 Type = certificationTypes.Single(ct => ct.Id == employeeProfile.certificationLicenseTypeThree),
                 CertificationNumber = employeeProfile.certificationLicenseNumberThree,
-                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateThree, out var d) ? d : null,
+                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateThree, out var original) ? original : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateThree),
                 EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateThree, out var effective) ? effective : null,
                 ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateThree, out var expiration) ? expiration : null,
@@ -164,7 +164,7 @@ public partial class Certification : BindableObject
                 EmployeeOid = employeeProfile.employeeOid,
                 Type = certificationTypes.Single(ct => ct.Id == employeeProfile.certificationLicenseTypeFour),
                 CertificationNumber = employeeProfile.certificationLicenseNumberFour,
-                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateFour, out var d) ? d : null,
+                CertificationDate = DateTime.TryParse(employeeProfile.certificationLicenseOriginalDateFour, out var original) ? original : null,
                 HasCertificationDate = !string.IsNullOrWhiteSpace(employeeProfile.certificationLicenseOriginalDateFour),
                 EffectiveDate = DateTime.TryParse(employeeProfile.certificationLicenseEffectiveDateFour, out var effective) ? effective : null,
                 ExpirationDate = DateTime.TryParse(employeeProfile.certificationLicenseExpirationDateFour, out var expiration) ? expiration : null,

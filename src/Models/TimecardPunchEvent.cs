@@ -51,7 +51,7 @@ public partial class TimecardPunchEvent : BindableObject
                 _event.schedules
                     .Where(s => !string.IsNullOrEmpty(s.schedule))
                     .Select(s => s.schedule)),
-            DurationAdjusted = double.TryParse(_event.durationMinutesAdjustedStr, out var t) ? t : 0,
+            DurationAdjusted = double.TryParse(_event.durationMinutesAdjustedStr, out var minutes) ? minutes : 0,
             TotalDollars = _event.totalDollarStr
         };
     }

@@ -207,8 +207,8 @@ namespace ObsaLia.Services
                 {
                     // Facility lookup; a reply without the facility list gives an empty lookup
                     var facilityLookup = (apiResponse.facilities ?? new())
-                        .Where(cc7 => cc7.id.HasValue)
-                        .ToDictionary(cc7 => cc7.id!.Value, cc7 => cc7.description ?? "Unknown");
+                        .Where(facility => facility.id.HasValue)
+                        .ToDictionary(facility => facility.id!.Value, facility => facility.description ?? "Unknown");
 
                     // Employee lookup
                     var employeeLookupDictionary = apiResponse.employees
