@@ -24,8 +24,7 @@ namespace ObsaLia.Permissions
             var results = await DoRequest(requestPermissions);
 
             // Any denial yields Denied. Otherwise Granted, including when no results come back.
-            var statusResult = results.GrantResults.Any(gr => gr == global::Android.Content.PM.Permission.Denied) ? PermissionStatus.Denied : PermissionStatus.Granted;
-            return statusResult;
+            return results.GrantResults.Any(gr => gr == global::Android.Content.PM.Permission.Denied) ? PermissionStatus.Denied : PermissionStatus.Granted;
         }
 #endif
     }

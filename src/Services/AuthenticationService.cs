@@ -139,8 +139,7 @@ public class AuthenticationService
         if (serialized == null || string.IsNullOrWhiteSpace(serialized)) return null;
         try
         {
-            var response = JsonSerializer.Deserialize<AuthenticationEndpointResponse>(serialized);
-            return response;
+            return JsonSerializer.Deserialize<AuthenticationEndpointResponse>(serialized);
         }
         catch
         {

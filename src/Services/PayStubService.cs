@@ -123,8 +123,7 @@ namespace ObsaLia.Services
                     throw new Exception(await httpResponse.Content.ReadAsStringAsync());
                 }
 
-                var document = await httpResponse.Content.ReadAsByteArrayAsync();
-                return document;
+                return await httpResponse.Content.ReadAsByteArrayAsync();
             }
             catch
             {
