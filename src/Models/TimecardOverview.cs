@@ -52,18 +52,18 @@ namespace ObsaLia.Models
                     : new List<HoursTypeSummary>()
             };
 
-        public List<TestDrawable.TestData> GetTestDatas() {
+        public List<HoursChartDrawable.HoursChartEntry> GetHoursChartEntries() {
             // A TimecardOverview made with the parameterless constructor has no summaries until
             // one is assigned, so null must give an empty chart.
             if (HoursTypeSummaries == null)
-                return new List<TestDrawable.TestData>();
+                return new List<HoursChartDrawable.HoursChartEntry>();
             // Colour follows the summary's index, not its pay type. The 21st summary onward (index
             // 20 and up) is drawn in black.
             return HoursTypeSummaries
-                .Select((hts, i) => new TestDrawable.TestData(hts.Description,
-                                                              hts.Hours,
-                                                              hts.ParamStr2,
-                                                              i < chartColors.Count ? chartColors[i] : Colors.Black))
+                .Select((hts, i) => new HoursChartDrawable.HoursChartEntry(hts.Description,
+                                                                           hts.Hours,
+                                                                           hts.ParamStr2,
+                                                                           i < chartColors.Count ? chartColors[i] : Colors.Black))
                 .ToList();
         }
 

@@ -39,7 +39,7 @@ public partial class HomePage : ContentPage
         Resources.Add("invertedBoolConverter", new InvertedBoolConverter());
         Resources.Add("IsNullConverter", new IsNullConverter());
         Resources.Add("IsNotNullConverter", new IsNotNullConverter());
-        Resources.Add("testDrawable", new TestDrawable());
+        Resources.Add("hoursChartDrawable", new HoursChartDrawable());
 
         RefreshToolbarItem = new ToolbarItem
         {
@@ -205,7 +205,7 @@ public partial class HomePage : ContentPage
         {
             HeightRequest = 300,
             WidthRequest = 400,
-            Drawable = new TestDrawable()
+            Drawable = new HoursChartDrawable()
         };
         var hoursGraphTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
         hoursGraphTap.Tapped += HoursBorder_Tapped;

@@ -208,14 +208,14 @@ public partial class HomePage : ContentPage
         // The graph is hidden until new data arrives, so a failed overview leaves it hidden rather
         // than showing stale hours.
         viewModel.ShowTimecardGraph = false;
-        var drawable = (TestDrawable)(HoursGraphicsView.Drawable);
+        var drawable = (HoursChartDrawable)(HoursGraphicsView.Drawable);
         // Theme is applied to the drawable before data is set and Invalidate is called, so the
         // redraw uses the current theme.
         drawable.DarkMode = Microsoft.Maui.Controls.Application.Current != null && Application.Current.RequestedTheme == Microsoft.Maui.ApplicationModel.AppTheme.Dark;
         try
         {
             var overview = await timecardService.GetCurrentTimecardOverview();
-            drawable.Datas = overview?.GetTestDatas();
+            drawable.Datas = overview?.GetHoursChartEntries();
             HoursGraphicsView.Invalidate();
             // Shown only when the overview has at least one hours-type summary; an empty list
             // hides the chart.

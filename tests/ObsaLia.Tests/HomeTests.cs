@@ -52,7 +52,7 @@ public class HomeTests
         // Refresh: the hours worked since the start are drawn; pull: the new photo shows.
         AddPair(server, 0, "07:00", "15:00");
         await host.Tap(host.Find<ToolbarItem>(t => t.Text == "Refresh")!);
-        var drawable = await host.WaitFor(() => vm.ShowTimecardGraph == true ? (TestDrawable)host.Find<GraphicsView>()!.Drawable : null, what: "the chart");
+        var drawable = await host.WaitFor(() => vm.ShowTimecardGraph == true ? (HoursChartDrawable)host.Find<GraphicsView>()!.Drawable : null, what: "the chart");
         Assert.Equal(("Regular", 8m), (drawable.Datas.Single().Name, drawable.Datas.Single().Value));
         server.List("photos")[0]!["guid"] = Guid.NewGuid().ToString();
         await host.Run(() => host.Find<RefreshView>()!.IsRefreshing = true);

@@ -149,7 +149,7 @@ public class PunchTests
         var server = TestApp.Server;
         AddPair(server, 0, "06:45", "15:15");
         using var host = await Home();
-        var drawable = await host.WaitFor(() => ((HomeViewModel)host.CurrentPage!.BindingContext).ShowTimecardGraph == true ? (TestDrawable)host.Find<GraphicsView>()!.Drawable : null, what: "the chart");
+        var drawable = await host.WaitFor(() => ((HomeViewModel)host.CurrentPage!.BindingContext).ShowTimecardGraph == true ? (HoursChartDrawable)host.Find<GraphicsView>()!.Drawable : null, what: "the chart");
         Assert.Equal(("Regular", 8.5m, "Y"), (drawable.Datas.Single().Name, drawable.Datas.Single().Value, drawable.Datas.Single().paramStr2));
 
         await host.Tap(host.Find<GraphicsView>()!);

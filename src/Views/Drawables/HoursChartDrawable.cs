@@ -3,9 +3,9 @@ using Maui.BindableProperty.Generator.Core;
 
 namespace ObsaLia.Views.Drawables;
 
-public partial class TestDrawable : BindableObject, IDrawable
+public partial class HoursChartDrawable : BindableObject, IDrawable
 {
-    [AutoBindable] private readonly List<TestData> _datas;
+    [AutoBindable] private readonly List<HoursChartEntry> _datas;
     [AutoBindable] private readonly bool _darkMode;
 
     public void Draw(ICanvas canvas, RectF dirtyRect)
@@ -26,14 +26,14 @@ public partial class TestDrawable : BindableObject, IDrawable
         float startAngle = 0.0F;
         // Centre total counts only entries whose paramStr2 is exactly "Y", while max below counts
         // every entry.
-        var sum = (decimal)datas.Where(c => c.paramStr2 == "Y").Select(d => d.Value).Sum();
-        var max = (decimal)datas.Select(d => d.Value).Sum();
+        var sum = datas.Where(c => c.paramStr2 == "Y").Select(d => d.Value).Sum();
+        var max = datas.Select(d => d.Value).Sum();
         foreach (var data in datas)
         {
             if (data.Value == 0) continue;
             // Each segment's share of the full ring, e.g. values 3 and 1 give 0.75 and 0.25, or
             // 270 and 90 degrees.
-            float sweepAngle = (float)(float)(data.Value / max);
+            float sweepAngle = (float)(data.Value / max);
             var endAngle = startAngle + (360 * sweepAngle);
             canvas.StrokeColor = data.Color;
             // A segment holding the whole total ends back at its start angle, and an arc with
@@ -84,5 +84,5 @@ public partial class TestDrawable : BindableObject, IDrawable
         }
     }
 
-    public record TestData(string Name, decimal Value, string paramStr2, Color Color);
+    public record HoursChartEntry(string Name, decimal Value, string paramStr2, Color Color);
 }
