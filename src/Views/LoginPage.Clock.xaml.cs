@@ -25,11 +25,11 @@ public partial class LoginPage
 	public static readonly BindableProperty AppBuildProperty =
 		BindableProperty.Create(nameof(AppBuild), typeof(string), typeof(LoginPage), "Unknown", BindingMode.TwoWay);
 
-	private record ClockSpec(int calcOffsetA, int calcOffsetB, int calcDim, string framePath, string hourPath, string minutePath, string secondPath, bool setTime)
+	private record ClockSpec(int xOffset, int yOffset, int width, string framePath, string hourPath, string minutePath, string secondPath, bool setTime)
 	{
-		public int XOffset => calcOffsetA;
-		public int YOffset => calcOffsetB;
-		public int Width => calcDim;
+		public int XOffset => xOffset;
+		public int YOffset => yOffset;
+		public int Width => width;
 		public string FramePath => framePath;
 		public string HourPath => hourPath;
 		public string MinutePath => minutePath;

@@ -53,9 +53,9 @@ public partial class LoginPage : ContentPage
         ClockSpec[] clockSpecs = new[]
         {
             new ClockSpec(
-                calcOffsetA: 14*dimMult,
-                calcOffsetB: 5*offsetMult,
-                calcDim: 20*dimMult,
+                xOffset: 14*dimMult,
+                yOffset: 5*offsetMult,
+                width: 20*dimMult,
                 framePath: "custom_clock_04_frame.png",
                 hourPath: "custom_clock_04_hour.png",
                 minutePath: "custom_clock_04_minute.png",
@@ -63,9 +63,9 @@ public partial class LoginPage : ContentPage
                 setTime: true),
 
             new ClockSpec(
-                calcOffsetA: 16*dimMult,
-                calcOffsetB: 3*offsetMult,
-                calcDim: 6*dimMult,
+                xOffset: 16*dimMult,
+                yOffset: 3*offsetMult,
+                width: 6*dimMult,
                 framePath: "custom_clock_03_frame.png",
                 hourPath: null,
                 minutePath: "custom_clock_03_minute.png",
@@ -73,9 +73,9 @@ public partial class LoginPage : ContentPage
                 setTime: false),
 
             new ClockSpec(
-                calcOffsetA: 0,
-                calcOffsetB: 5*offsetMult,
-                calcDim: 12*dimMult,
+                xOffset: 0,
+                yOffset: 5*offsetMult,
+                width: 12*dimMult,
                 framePath: "custom_clock_02_frame.png",
                 hourPath: "custom_clock_02_hour.png",
                 minutePath: "custom_clock_02_minute.png",
@@ -83,9 +83,9 @@ public partial class LoginPage : ContentPage
                 setTime: true),
 
             new ClockSpec(
-                calcOffsetA: 8*dimMult,
-                calcOffsetB: 4*offsetMult,
-                calcDim: 16*dimMult,
+                xOffset: 8*dimMult,
+                yOffset: 4*offsetMult,
+                width: 16*dimMult,
                 framePath: "custom_clock_01_frame.png",
                 hourPath: "custom_clock_01_hour.png",
                 minutePath: "custom_clock_01_minute.png",
@@ -112,11 +112,11 @@ public partial class LoginPage : ContentPage
         // Minute hand turns 6 degrees per minute, so minute 30 gives 180.
         double minuteAngle = now.Minute * 6;
 
-        var di = DeviceDisplay.Current.MainDisplayInfo;
+        var displayInfo = DeviceDisplay.Current.MainDisplayInfo;
         // The display width is in pixels, so dividing by density gives layout units before
         // centering. A 1080 px screen at density 2.625 is 411 units wide; with a clock group 260
         // wide this gives (411 - 260) / 2 = 75.
-        int centerXOffset = ((int)(di.Width / di.Density) - clockWidth) / 2;
+        int centerXOffset = ((int)(displayInfo.Width / displayInfo.Density) - clockWidth) / 2;
 
         // Images are added in array order, frame before hands. DrawClockImage advances zIndex, so
         // later clocks and hands stack above earlier ones.
