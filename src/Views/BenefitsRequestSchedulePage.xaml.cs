@@ -50,7 +50,7 @@ public partial class BenefitsRequestSchedulePage : ContentPage
 
     /// <summary>
     /// One day per calendar date from StartDate to EndDate, both included, each starting at the
-    /// view model's TestHours.
+    /// view model's DefaultHours.
     /// </summary>
     private void LoadDays()
     {
@@ -66,7 +66,7 @@ public partial class BenefitsRequestSchedulePage : ContentPage
         var days = new List<BenefitsRequestDay>();
         for (var date = StartDate.Date; date <= EndDate.Date; date = date.AddDays(1))
         {
-            var day = new BenefitsRequestDay { Date = date, Hours = viewModel.TestHours };
+            var day = new BenefitsRequestDay { Date = date, Hours = viewModel.DefaultHours };
             day.PropertyChanged += BenefitsRequestDay_PropertyChanged;
             days.Add(day);
         }

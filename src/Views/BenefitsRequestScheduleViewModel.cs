@@ -12,7 +12,7 @@ public class BenefitsRequestScheduleViewModel : BindableObject
 	private readonly double _availableHours = 0;
 	private readonly double _selectedHours = 0;
 	private readonly double _remainingHours = 0;
-	private readonly double _testHours;
+	private readonly double _defaultHours;
 
 	public static readonly BindableProperty AvailableHoursProperty =
 		BindableProperty.Create(nameof(AvailableHours), typeof(double), typeof(BenefitsRequestScheduleViewModel), 0d, BindingMode.OneWay);
@@ -24,10 +24,10 @@ public class BenefitsRequestScheduleViewModel : BindableObject
 		BindableProperty.Create(nameof(RemainingHours), typeof(double), typeof(BenefitsRequestScheduleViewModel), 0d, BindingMode.OneWay);
 
 	/// <summary>
-	/// TestHours defaults to 8 rather than 0, so a bound view shows 8 until it is set.
+	/// DefaultHours defaults to 8 rather than 0, so a bound view shows 8 until it is set.
 	/// </summary>
-	public static readonly BindableProperty TestHoursProperty =
-		BindableProperty.Create(nameof(TestHours), typeof(double), typeof(BenefitsRequestScheduleViewModel), 8d, BindingMode.OneWay);
+	public static readonly BindableProperty DefaultHoursProperty =
+		BindableProperty.Create(nameof(DefaultHours), typeof(double), typeof(BenefitsRequestScheduleViewModel), 8d, BindingMode.OneWay);
 
 	/// <summary>
 	/// Read-only reference, so replacing the days means changing the contents and not swapping the
@@ -41,5 +41,5 @@ public class BenefitsRequestScheduleViewModel : BindableObject
 
 	public double RemainingHours { get => (double)GetValue(RemainingHoursProperty); set => SetValue(RemainingHoursProperty, value); }
 
-	public double TestHours { get => (double)GetValue(TestHoursProperty); set => SetValue(TestHoursProperty, value); }
+	public double DefaultHours { get => (double)GetValue(DefaultHoursProperty); set => SetValue(DefaultHoursProperty, value); }
 }
