@@ -98,16 +98,16 @@ public partial class SchedulePage : ContentPage
         await LoadSchedule(PeriodStartDate, LoadMode.Default);
     }
 
-    async void Button_Clicked(System.Object sender, System.EventArgs e)
+    async void PreviousButton_Clicked(System.Object sender, System.EventArgs e)
     {
         await LoadSchedule(null, LoadMode.Previous);
     }
-    async void Button_Clicked_1(System.Object sender, System.EventArgs e)
+    async void NextButton_Clicked(System.Object sender, System.EventArgs e)
     {
         await LoadSchedule(null, LoadMode.Next);
     }
 
-    async void Button_Clicked_2(System.Object sender, System.EventArgs e)
+    async void NowButton_Clicked(System.Object sender, System.EventArgs e)
     {
         await LoadSchedule(null, LoadMode.Current);
     }

@@ -106,17 +106,17 @@ public partial class TimecardPage : ContentPage
         await LoadPunches(PeriodStartDate, LoadMode.Default);
     }
 
-    private async void Button_Clicked(object sender, EventArgs e)
+    private async void PreviousButton_Clicked(object sender, EventArgs e)
     {
         await LoadPunches(null, LoadMode.Previous);
     }
 
-    private async void Button_Clicked_1(object sender, EventArgs e)
+    private async void NextButton_Clicked(object sender, EventArgs e)
     {
         await LoadPunches(null, LoadMode.Next);
     }
 
-    private async void Button_Clicked_2(object sender, EventArgs e)
+    private async void NowButton_Clicked(object sender, EventArgs e)
     {
         await LoadPunches(null, LoadMode.Current);
     }
