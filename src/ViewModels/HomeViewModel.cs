@@ -53,9 +53,9 @@ namespace ObsaLia.ViewModels
             foreach (int day in Enumerable.Range(0, 7))
             {
                 DateTime scheduleDate = startDate.AddDays(day);
-                if (groupedScheduleEvents.TryGetValue(scheduleDate, out var _events))
+                if (groupedScheduleEvents.TryGetValue(scheduleDate, out var dayEvents))
                 {
-                    foreach (var ev in _events)
+                    foreach (var ev in dayEvents)
                     {
                         DateTime startTime = ev.startDateTimeLocale;
                         // Shift bands are fixed clock hours on the shift's own start date: 07:00

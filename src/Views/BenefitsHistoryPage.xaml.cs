@@ -262,9 +262,9 @@ public partial class BenefitsHistoryPage : ContentPage
         }
 
         // Deselects the item so the same entry can be picked again after the action sheet closes.
-        if (sender is CollectionView collectionView2)
+        if (sender is CollectionView view)
         {
-            collectionView2.SelectedItem = null;
+            view.SelectedItem = null;
         }
     }
 

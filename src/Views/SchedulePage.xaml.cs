@@ -145,8 +145,8 @@ public partial class SchedulePage : ContentPage
 
             // Clearing the selection lets the same shift be tapped again; the resulting empty
             // selection is skipped by the Any check above.
-            if (sender is CollectionView cV) {
-                cV.SelectedItem = null;
+            if (sender is CollectionView collectionView) {
+                collectionView.SelectedItem = null;
             }
         }
     }
