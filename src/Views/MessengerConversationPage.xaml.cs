@@ -51,7 +51,7 @@ public partial class MessengerConversationPage : ContentPage
         TopMessageBox.IsVisible = false;
         BottomMessageBox.IsVisible = true;
 
-        NavigatedTo += MessagesPage_NavigatedTo;
+        NavigatedTo += MessengerConversationPage_NavigatedTo;
         Appearing += MessengerConversationPage_Appearing;
         Disappearing += MessengerConversationPage_Disappearing;
     }
@@ -142,7 +142,7 @@ public partial class MessengerConversationPage : ContentPage
         }
     }
 
-    private async void MessagesPage_NavigatedTo(object sender, NavigatedToEventArgs e)
+    private async void MessengerConversationPage_NavigatedTo(object sender, NavigatedToEventArgs e)
     {
         await LoadMessagesAsync(TopicId);
     }
