@@ -25,41 +25,41 @@ public partial class OpenShiftViewModel : BindableObject
     {
         // Each non-empty criterion narrows the set further, so criteria combine with AND. A null
         // or empty criterion applies no filter.
-        IEnumerable<OpenShift> tempShifts = AllShifts.AsEnumerable();
+        IEnumerable<OpenShift> filteredShifts = AllShifts.AsEnumerable();
         if (!string.IsNullOrEmpty(Facility))
         {
             // A shift with no facility never matches a chosen facility.
-            tempShifts = tempShifts.Where(s => !string.IsNullOrEmpty(s.Facility) && 
+            filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Facility) && 
                                                s.Facility == Facility);
         }
         if (!string.IsNullOrEmpty(Unit))
         {
-            tempShifts = tempShifts.Where(s => !string.IsNullOrEmpty(s.Unit) && 
+            filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Unit) && 
                                                s.Unit == Unit);
         }
         if (!string.IsNullOrEmpty(Position))
         {
-            tempShifts = tempShifts.Where(s => !string.IsNullOrEmpty(s.Position) && 
+            filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Position) && 
                                                s.Position == Position);
         }
         if (!string.IsNullOrEmpty(Date))
         {
             // Date must hold the short date text in the current culture, since each shift's date
             // is formatted with "d" and compared as a string.
-            tempShifts = tempShifts.Where(s => s.Date.HasValue &&
+            filteredShifts = filteredShifts.Where(s => s.Date.HasValue &&
                                                s.Date.Value.ToString("d") == Date);
         }
         if (!string.IsNullOrEmpty(Shift))
         {
-            tempShifts = tempShifts.Where(s => !string.IsNullOrEmpty(s.Shift) && 
+            filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Shift) && 
                                                s.Shift == Shift);
         }
         if(!string.IsNullOrEmpty(Status))
         {
-            tempShifts = tempShifts.Where(s => s.BidStatusStr == Status);
+            filteredShifts = filteredShifts.Where(s => s.BidStatusStr == Status);
         }
         // The deferred query runs here, once, and replaces the visible list in a single batch.
-        OpenShifts.ReplaceRange(tempShifts);
+        OpenShifts.ReplaceRange(filteredShifts);
         // Status is left out, so a status-only filter still leaves Filtered false.
         Filtered = (new[] { Facility, Unit, Position, Date, Shift }.Any(s => !string.IsNullOrEmpty(s)));
     }

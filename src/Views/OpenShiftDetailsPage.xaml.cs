@@ -88,8 +88,8 @@ public partial class OpenShiftDetailsPage : ContentPage
         // written onto it so the approval targets that swap.
         selectedOpenShift.Id = ShiftSwapId;
 
-        var shouldBid = await DisplayAlert("Assign Shift", $"Are you sure you want to assign this {selectedOpenShift.Shift} shift to {selectedOpenShiftBidder.Name}?", "YES", "NO");
-        if (shouldBid)
+        var shouldAssign = await DisplayAlert("Assign Shift", $"Are you sure you want to assign this {selectedOpenShift.Shift} shift to {selectedOpenShiftBidder.Name}?", "YES", "NO");
+        if (shouldAssign)
         {
             try
             {

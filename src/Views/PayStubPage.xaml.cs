@@ -62,7 +62,7 @@ public partial class PayStubPage : ContentPage
         var payStub = (PayStub)e.CurrentSelection[0];
         try
         {
-            var view = await payStubService.GetPayStub(payStub);
+            var report = await payStubService.GetPayStub(payStub);
             popup.Close();
             var parameters = new Dictionary<string, object>() {
                 {
@@ -71,7 +71,7 @@ public partial class PayStubPage : ContentPage
                 },
                 {
                     "DocumentData",
-                    view
+                    report
                 }
             };
             await Shell.Current.GoToAsync("/PdfViewerPage", parameters);

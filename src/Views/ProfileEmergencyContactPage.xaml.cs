@@ -59,10 +59,10 @@ public partial class ProfileEmergencyContactPage : ContentPage
         var emergencyContacts = await employeeProfileService.GetEmergencyContacts();
 
         viewModel.EmergencyContacts.ReplaceRange(emergencyContacts);
-        var emergencyContactsCount = employeeProfileService.GetEmergencyContactsChangeCount();
+        var changeCount = employeeProfileService.GetEmergencyContactsChangeCount();
         // A null or zero count sets the message to null, which hides the banner through the
         // converter. A count of 3 gives "3 Changes Pending Review".
-        viewModel.WarningMessage = (emergencyContactsCount != null && emergencyContactsCount > 0) ? $"{emergencyContactsCount} Changes Pending Review" : null;
+        viewModel.WarningMessage = (changeCount != null && changeCount > 0) ? $"{changeCount} Changes Pending Review" : null;
         Shell.SetTabBarIsVisible(this, true);
         RefreshToolbarItem.IsEnabled = true;
         var sessionResponse = authenticationService.sessionResponse;
@@ -80,11 +80,11 @@ public partial class ProfileEmergencyContactPage : ContentPage
     private async void ToolbarItem_Clicked(object sender, EventArgs e)
     {
         // A new, empty contact tells the editor to add rather than edit.
-        var dictionary = new Dictionary<string, Object>
+        var parameters = new Dictionary<string, Object>
         {
             { "EmergencyContactPassedIn", new EmergencyContact() },
         };
-        await Shell.Current.GoToAsync("ProfileEmergencyContactEditorPage", dictionary);
+        await Shell.Current.GoToAsync("ProfileEmergencyContactEditorPage", parameters);
     }
 
     private async void CollectionView_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -92,11 +92,11 @@ public partial class ProfileEmergencyContactPage : ContentPage
         if (e.CurrentSelection.Count > 0 && employeeProfileService.CanSubmitModifications())
         {
             var emergencyContact = (EmergencyContact)e.CurrentSelection[0];
-            var dictionary = new Dictionary<string, Object>
+            var parameters = new Dictionary<string, Object>
             {
                 { "EmergencyContactPassedIn", emergencyContact },
             };
-            await Shell.Current.GoToAsync("ProfileEmergencyContactEditorPage", dictionary);
+            await Shell.Current.GoToAsync("ProfileEmergencyContactEditorPage", parameters);
         }
         // Clearing the selection lets the same contact be tapped again. It also raises
         // SelectionChanged with an empty selection, which the Count check above ignores.
@@ -106,12 +106,12 @@ public partial class ProfileEmergencyContactPage : ContentPage
     private async void ViewChangesGrid_Tapped(object sender, TappedEventArgs e)
     {
         // These values are passed to WorkflowChangePage as navigation parameters.
-        var dictionary = new Dictionary<string, Object>
+        var parameters = new Dictionary<string, Object>
         {
             { "WorkflowType", "EMPLOYEE_UPDATE" },
             { "WorkflowItemType", "ChangeEmployeeEmergencyContact" },
         };
-        await Shell.Current.GoToAsync(nameof(WorkflowChangePage), true, dictionary);
+        await Shell.Current.GoToAsync(nameof(WorkflowChangePage), true, parameters);
     }
 
     private async void RefreshToolbarItem_Clicked(object sender, EventArgs e)

@@ -54,7 +54,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
             ColumnDefinitions = Columns.Define(Star)
         };
 
-        var vsl = new VerticalStackLayout
+        var changeLabels = new VerticalStackLayout
         {
             new Label()
                 .Bind(Label.TextProperty, nameof(WorkflowChange.FieldName))
@@ -72,7 +72,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
                 ),
         }.Column(0);
 
-        grid.Children.Add(vsl);
+        grid.Children.Add(changeLabels);
 
         border.Content = grid;
         return border;
