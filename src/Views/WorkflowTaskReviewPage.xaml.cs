@@ -54,7 +54,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
             ColumnDefinitions = Columns.Define(Star)
         };
 
-        var vsl = new VerticalStackLayout
+        var changeLabels = new VerticalStackLayout
         {
             new Label()
                 .Bind(Label.TextProperty, nameof(WorkflowChange.FieldName))
@@ -72,7 +72,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
                 ),
         }.Column(0);
 
-        grid.Children.Add(vsl);
+        grid.Children.Add(changeLabels);
 
         border.Content = grid;
         return border;
@@ -150,7 +150,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
         {
             // Clears both collections and the leave detail first, so switching between task types
             // leaves no stale rows or leave panel.
-            DefaultViewModel.ClearAllData();
+            DefaultViewModel.ClearWorkflowChanges();
             try
             {
                 if (workflowTask.TaskType == "EMPLOYEE_UPDATE")
@@ -190,7 +190,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
             }
         } else
         {
-            DefaultViewModel.ClearAllData();
+            DefaultViewModel.ClearWorkflowChanges();
         }
     }
 
