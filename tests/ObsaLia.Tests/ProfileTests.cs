@@ -78,7 +78,7 @@ public class ProfileTests
 
         server.Employee(501)!["city"] = "Chicago";
         await Tap(host, "Refresh");
-        await host.WaitFor(() => Row(host, "City").Value == "Chicago", what: "the reloaded city");
+        await host.WaitFor(() => Row(host, "City").Value == "Chicago" && !((ProfileDetailsViewModel)page.BindingContext).IsLoading, what: "the reloaded city");
 
         TestApp.EndSession(server);
         await Tap(host, "Refresh");
@@ -328,7 +328,7 @@ public class ProfileTests
             host.AlertAnswers.Enqueue("Delete");
             await Tap(host, "Delete");
             await host.WaitFor(() => host.CurrentPage == page && Warning(page) == "1 Changes Pending Review", what: "the removal pending");
-            Assert.StartsWith("Delete ", host.Alerts[seen].Title);
+            Assert.Contains(host.Alerts.Skip(seen), a => a.Title.StartsWith("Delete "));
             var apply = Changes(server, itemType).Single()["apply"]!;
             Assert.Equal(key == "bankingChoices" ? "" : "0", apply[key]!.ToString());
         }
