@@ -150,7 +150,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
         {
             // Clears both collections and the leave detail first, so switching between task types
             // leaves no stale rows or leave panel.
-            DefaultViewModel.ClearWorkflowChanges();
+            DefaultViewModel.ClearAllData();
             try
             {
                 if (workflowTask.TaskType == "EMPLOYEE_UPDATE")
@@ -190,7 +190,7 @@ public partial class WorkflowTaskReviewPage : ContentPage
             }
         } else
         {
-            DefaultViewModel.ClearWorkflowChanges();
+            DefaultViewModel.ClearAllData();
         }
     }
 

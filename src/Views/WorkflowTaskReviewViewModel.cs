@@ -29,7 +29,7 @@ public partial class WorkflowTaskReviewViewModel : BindableObject
     /// <summary>
     /// Clears only the change history; the schedule events and task stay as they are.
     /// </summary>
-    public void ClearWorkflowChanges()
+    public void ClearAllData()
     {
         WorkflowChanges.Clear();
     }
