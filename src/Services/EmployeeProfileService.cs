@@ -193,7 +193,7 @@ namespace ObsaLia.Services
         /// <summary>
         /// Does not load on demand; callers must have awaited a getter or Load first.
         /// </summary>
-        public List<CertificationType> GetCertificationCertificationTypes()
+        public List<CertificationType> GetCertificationTypes()
         {
             return this.certificationTypes ?? throw new Exception("Employee Profile not loaded!");
         }

@@ -22,7 +22,7 @@ public partial class ProfileCertificationsEditorPage : ContentPage
         this.employeeProfileService = employeeProfileService;
         this.InitializeComponent();
 
-        this.CertificationTypePicker.ItemsSource = this.employeeProfileService.GetCertificationCertificationTypes();
+        this.CertificationTypePicker.ItemsSource = this.employeeProfileService.GetCertificationTypes();
         this.NavigatedTo += this.ProfileCertificationsEditorPage_NavigatedTo;
     }
 
