@@ -215,7 +215,7 @@ public partial class HomePage : ContentPage
         try
         {
             var overview = await timecardService.GetCurrentTimecardOverview();
-            drawable.Datas = overview?.GetHoursChartEntries();
+            drawable.Entries = overview?.GetHoursChartEntries();
             HoursGraphicsView.Invalidate();
             // Shown only when the overview has at least one hours-type summary; an empty list
             // hides the chart.

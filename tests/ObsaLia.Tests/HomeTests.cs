@@ -53,7 +53,7 @@ public class HomeTests
         AddPair(server, 0, "07:00", "15:00");
         await host.Tap(host.Find<ToolbarItem>(t => t.Text == "Refresh")!);
         var drawable = await host.WaitFor(() => vm.ShowTimecardGraph == true ? (HoursChartDrawable)host.Find<GraphicsView>()!.Drawable : null, what: "the chart");
-        Assert.Equal(("Regular", 8m), (drawable.Datas.Single().Name, drawable.Datas.Single().Value));
+        Assert.Equal(("Regular", 8m), (drawable.Entries.Single().Name, drawable.Entries.Single().Value));
         server.List("photos")[0]!["guid"] = Guid.NewGuid().ToString();
         await host.Run(() => host.Find<RefreshView>()!.IsRefreshing = true);
         await host.WaitFor(() => ((FileImageSource)host.Find<Image>()!.Source).File != photo, what: "the new photo");

@@ -150,7 +150,7 @@ public class PunchTests
         AddPair(server, 0, "06:45", "15:15");
         using var host = await Home();
         var drawable = await host.WaitFor(() => ((HomeViewModel)host.CurrentPage!.BindingContext).ShowTimecardGraph == true ? (HoursChartDrawable)host.Find<GraphicsView>()!.Drawable : null, what: "the chart");
-        Assert.Equal(("Regular", 8.5m, "Y"), (drawable.Datas.Single().Name, drawable.Datas.Single().Value, drawable.Datas.Single().paramStr2));
+        Assert.Equal(("Regular", 8.5m, "Y"), (drawable.Entries.Single().Name, drawable.Entries.Single().Value, drawable.Entries.Single().paramStr2));
 
         await host.Tap(host.Find<GraphicsView>()!);
         var vm = (TimecardViewModel)(await host.WaitForPage<TimecardPage>()).BindingContext;

@@ -5,7 +5,7 @@ namespace ObsaLia.Views.Drawables;
 
 public partial class HoursChartDrawable : BindableObject, IDrawable
 {
-    [AutoBindable] private readonly List<HoursChartEntry> _datas;
+    [AutoBindable] private readonly List<HoursChartEntry> _entries;
     [AutoBindable] private readonly bool _darkMode;
 
     public void Draw(ICanvas canvas, RectF dirtyRect)
@@ -17,18 +17,18 @@ public partial class HoursChartDrawable : BindableObject, IDrawable
         canvas.FillRectangle(dirtyRect);
         canvas.Font = Microsoft.Maui.Graphics.Font.DefaultBold;
         canvas.FontColor = StrokeColor;
-        if (Datas is null) return;
+        if (Entries is null) return;
 
         canvas.StrokeColor = StrokeColor;
         canvas.StrokeSize = 20F;
         canvas.DrawCircle(125, 150, 100);
-        var datas = Datas;
+        var entries = Entries;
         float startAngle = 0.0F;
         // Centre total counts only entries whose paramStr2 is exactly "Y", while max below counts
         // every entry.
-        var sum = datas.Where(c => c.paramStr2 == "Y").Select(d => d.Value).Sum();
-        var max = datas.Select(d => d.Value).Sum();
-        foreach (var data in datas)
+        var sum = entries.Where(c => c.paramStr2 == "Y").Select(d => d.Value).Sum();
+        var max = entries.Select(d => d.Value).Sum();
+        foreach (var data in entries)
         {
             if (data.Value == 0) continue;
             // Each segment's share of the full ring, e.g. values 3 and 1 give 0.75 and 0.25, or
@@ -73,7 +73,7 @@ public partial class HoursChartDrawable : BindableObject, IDrawable
         float listStart = 0F;
         canvas.Font = Microsoft.Maui.Graphics.Font.Default;
         canvas.FontSize = 16;
-        foreach (var data in datas)
+        foreach (var data in entries)
         {
             canvas.StrokeSize = 0F;
             canvas.StrokeColor = data.Color;
