@@ -30,29 +30,29 @@ public partial class OpenShiftViewModel : BindableObject
         {
             // A shift with no facility never matches a chosen facility.
             filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Facility) && 
-                                               s.Facility == Facility);
+                                                       s.Facility == Facility);
         }
         if (!string.IsNullOrEmpty(Unit))
         {
             filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Unit) && 
-                                               s.Unit == Unit);
+                                                       s.Unit == Unit);
         }
         if (!string.IsNullOrEmpty(Position))
         {
             filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Position) && 
-                                               s.Position == Position);
+                                                       s.Position == Position);
         }
         if (!string.IsNullOrEmpty(Date))
         {
             // Date must hold the short date text in the current culture, since each shift's date
             // is formatted with "d" and compared as a string.
             filteredShifts = filteredShifts.Where(s => s.Date.HasValue &&
-                                               s.Date.Value.ToString("d") == Date);
+                                                       s.Date.Value.ToString("d") == Date);
         }
         if (!string.IsNullOrEmpty(Shift))
         {
             filteredShifts = filteredShifts.Where(s => !string.IsNullOrEmpty(s.Shift) && 
-                                               s.Shift == Shift);
+                                                       s.Shift == Shift);
         }
         if(!string.IsNullOrEmpty(Status))
         {
