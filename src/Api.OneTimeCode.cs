@@ -97,13 +97,13 @@ namespace ObsaLia
                 builder.Append("companyId = ");
                 builder.Append(companyId.ToString());
                 builder.Append(", sessionToken = ");
-                // Appending a null string cast to object appends nothing, so a null member prints
-                // as "sessionToken = ," instead of throwing.
-                builder.Append((object)sessionToken);
+                // Appending a null string appends nothing, so a null member prints as
+                // "sessionToken = ," instead of throwing.
+                builder.Append(sessionToken);
                 builder.Append(", userId = ");
-                builder.Append((object)userId);
+                builder.Append(userId);
                 builder.Append(", formValues = ");
-                builder.Append((object)formValues);
+                builder.Append(formValues);
                 return true;
             }
 
@@ -197,7 +197,7 @@ namespace ObsaLia
                 builder.Append(", authenticated = ");
                 builder.Append(authenticated.ToString());
                 builder.Append(", message = ");
-                builder.Append((object)message);
+                builder.Append(message);
                 return true;
             }
 
@@ -273,7 +273,7 @@ namespace ObsaLia
                     builder.Append(", ");
                 }
                 builder.Append("reportQueryString = ");
-                builder.Append((object)reportQueryString);
+                builder.Append(reportQueryString);
                 return true;
             }
 
@@ -360,9 +360,9 @@ namespace ObsaLia
                 // output reads "workflowId = , workflowType = ...".
                 builder.Append(workflowId.ToString());
                 builder.Append(", workflowType = ");
-                builder.Append((object)workflowType);
+                builder.Append(workflowType);
                 builder.Append(", workflowItemType = ");
-                builder.Append((object)workflowItemType);
+                builder.Append(workflowItemType);
                 return true;
             }
 
@@ -464,7 +464,7 @@ namespace ObsaLia
                 // differs between device locales and should not be parsed back.
                 builder.Append(dateOfBirth.ToString());
                 builder.Append(", socialSecurityNumber = ");
-                builder.Append((object)socialSecurityNumber);
+                builder.Append(socialSecurityNumber);
                 return true;
             }
 
@@ -553,7 +553,7 @@ namespace ObsaLia
                 builder.Append("companyId = ");
                 builder.Append(companyId.ToString());
                 builder.Append(", userId = ");
-                builder.Append((object)userId);
+                builder.Append(userId);
                 return true;
             }
 
@@ -639,17 +639,17 @@ namespace ObsaLia
                 builder.Append("companyId = ");
                 builder.Append(companyId.ToString());
                 builder.Append(", userId = ");
-                builder.Append((object)userId);
+                builder.Append(userId);
                 builder.Append(", loginToken = ");
-                builder.Append((object)loginToken);
+                builder.Append(loginToken);
                 builder.Append(", deviceInfo = ");
-                builder.Append((object)deviceInfo);
+                builder.Append(deviceInfo);
                 builder.Append(", osType = ");
-                builder.Append((object)osType);
+                builder.Append(osType);
                 builder.Append(", appVersion = ");
-                builder.Append((object)appVersion);
+                builder.Append(appVersion);
                 builder.Append(", fcmToken = ");
-                builder.Append((object)fcmToken);
+                builder.Append(fcmToken);
                 return true;
             }
 
