@@ -65,13 +65,13 @@ public partial class LoginPage
 
 	private class ClockAnimation : BaseAnimation
 	{
-		private readonly double drotation;
+		private readonly double degreesPerStep;
 		private readonly uint length;
 		private readonly int millisecondsDelay;
 
-		public ClockAnimation(double dr, int tau, uint length) : base(250)
+		public ClockAnimation(double degreesPerStep, int tau, uint length) : base(250)
 		{
-			drotation = dr;
+			this.degreesPerStep = degreesPerStep;
 			this.length = length;
 			// Each step lasts tau ms: a wait, then a rotation taking length ms. For example, tau
 			// 1000 and length 250 give a 750 ms wait. tau must be at least length.
@@ -85,7 +85,7 @@ public partial class LoginPage
 			while (true)
 			{
 				await Task.Delay(millisecondsDelay);
-				await view.RelRotateTo(drotation, length);
+				await view.RelRotateTo(degreesPerStep, length);
 			}
 		}
 	}
