@@ -150,10 +150,10 @@ public class AuthenticationService
     public async Task<bool> Authenticate(string companyName, string username, string password)
     {
         var firebaseToken = await firebaseTokenService.GetToken();
-        var (deviceInfo, appVersion) = GetDeviceInfoSummaries();
+        var (deviceInfo, osType) = GetDeviceInfoSummaries();
         var appVersionAndBuild = GetAppVersionAndBuild();
 
-        var requestEndpoint = new AuthenticationEndpointRequest(companyName, username, password, "MOBILEAPP", "MOBILEAPP", fcmToken: firebaseToken, callback: null, deviceInfo: deviceInfo, osType: appVersion, appVersion: appVersionAndBuild, notificationIds: null);
+        var requestEndpoint = new AuthenticationEndpointRequest(companyName, username, password, "MOBILEAPP", "MOBILEAPP", fcmToken: firebaseToken, callback: null, deviceInfo: deviceInfo, osType: osType, appVersion: appVersionAndBuild, notificationIds: null);
 
         string content;
         try {
@@ -407,10 +407,10 @@ public class AuthenticationService
     public async Task<bool> SubmitOneTimeCode(long companyId, string userId, string oneTimeCode)
     {
         var firebaseToken = await firebaseTokenService.GetToken();
-        var (deviceInfo, appVersion) = GetDeviceInfoSummaries();
+        var (deviceInfo, osType) = GetDeviceInfoSummaries();
         var appVersionAndBuild = GetAppVersionAndBuild();
 
-        var request = new SubmitOneTimeCodeRequest(companyId, userId, oneTimeCode, deviceInfo: deviceInfo, osType: appVersion, appVersion: appVersionAndBuild, fcmToken: firebaseToken);
+        var request = new SubmitOneTimeCodeRequest(companyId, userId, oneTimeCode, deviceInfo: deviceInfo, osType: osType, appVersion: appVersionAndBuild, fcmToken: firebaseToken);
         try
         {
             var response = await httpClient.PostAsJsonAsync(Endpoint.submitOneTimeCodeLogin, request);
