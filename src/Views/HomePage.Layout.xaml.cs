@@ -44,7 +44,7 @@ public partial class HomePage : ContentPage
         RefreshToolbarItem = new ToolbarItem
         {
             Text = "Refresh",
-            IconImageSource = new FontImageSource { Glyph = "\uF021", FontFamily = "FontAwesomeSolid", Color = Colors.White }
+            IconImageSource = new FontImageSource { Glyph = FontAwesomeSolid.ArrowsRotate, FontFamily = "FontAwesomeSolid", Color = Colors.White }
         };
         RefreshToolbarItem.Clicked += RefreshToolbarItem_Clicked;
         ToolbarItems.Add(RefreshToolbarItem);
